@@ -1,0 +1,7 @@
+namespace Extensions
+{
+    public static class OSSupport
+    {
+        static public bool IsWindows() { return true; }
+    }
+}
