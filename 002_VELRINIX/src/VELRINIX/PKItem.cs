@@ -32,6 +32,21 @@ namespace VELRINIX
             {
                 return Key == null;
             }
+            set
+            {
+                // New follows the key, so there is nothing to store.
+            }
+        }
+
+        public bool InitialCheck
+        {
+            get;
+            set;
+        }
+
+        public virtual void UpdateItems()
+        {
+            //You should override this.
         }
 
         public bool Changed

@@ -1,7 +1,6 @@
 using System.Data;
 using System.Windows.Forms;
 using System.Drawing.Printing;
-using HQ.Expressions;
 using VELRINIX.DevSupport;
 
 namespace VELRINIX

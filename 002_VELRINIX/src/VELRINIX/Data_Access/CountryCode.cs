@@ -104,11 +104,11 @@ namespace VELRINIX.Data_Access
 
         public override void UpdateItems()
         {
-            SetItems(Country);
+            SetItems(Country, null);
         }
         public void UpdateItemsShort()
         {
-            SetItems(Abbrev);
+            SetItems(Abbrev, null);
         }
 
         /// <summary>

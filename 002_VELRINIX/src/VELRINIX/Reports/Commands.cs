@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using CrystalDecisions.Shared;
 using System.Windows.Forms;
 using VELRINIX;
-using HQ.Data;
 using VELRINIX.App;
 using System.Data;
 using Microsoft.Win32;
@@ -198,7 +197,7 @@ namespace VELRINIX.Reports
 
         public override bool Process(TCPWriter inWriter, TCPReader inReader)
         {
-            if (Report.Destination == ReportProxy.DestinationEnum.eViewer && ReportServer.ReportServer.sMainForm.InvokeRequired)
+            if (Report.Destination == ReportProxy.EDest.onscreen && ReportServer.ReportServer.sMainForm.InvokeRequired)
             {
                 ProcessDelegate processDelegate = new ProcessDelegate(this.Process);
                 object[] args = new object[] { inWriter, inReader };

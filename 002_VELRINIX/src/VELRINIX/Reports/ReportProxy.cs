@@ -4,8 +4,6 @@ using System.Net.Mail;
 using System.Reflection;
 using System.Windows.Forms;
 using VELRINIX.App;
-using VELRINIX.App.Data;
-using HQ.Util.Unmanaged;
 using Newtonsoft.Json;
 
 using Microsoft.Extensions.Localization;
