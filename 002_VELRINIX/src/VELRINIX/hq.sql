@@ -1,0 +1,88 @@
+-- The tables that the VELRINIX library reads and writes, for MariaDB.
+-- Flags are TINYINT UNSIGNED, which Query.ExtractBool reads as Byte (a TINYINT(1) would arrive
+-- as bool, which it counts as false). Tables written through NonQuery carry PK_Modified and
+-- PK_User; setting PK_Modified to NULL stamps the current time.
+
+CREATE TABLE hq (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  Setting VARCHAR(64) NOT NULL,
+  Value VARCHAR(255)
+);
+
+CREATE TABLE translations_lang (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  LangCode TINYINT UNSIGNED NOT NULL,
+  Code VARCHAR(16) NOT NULL,
+  Name VARCHAR(64) NOT NULL,
+  Deprecated TINYINT UNSIGNED NOT NULL DEFAULT 0
+);
+
+CREATE TABLE translations (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  TranslatedText TEXT,
+  Lang TINYINT UNSIGNED NOT NULL,
+  Owner BIGINT NOT NULL,
+  OwnerKey BIGINT,
+  Tag VARCHAR(255),
+  PK_Modified TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
+  PK_User BIGINT
+);
+
+CREATE TABLE hqservers (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  Name VARCHAR(64) NOT NULL,
+  Address VARCHAR(255) NOT NULL,
+  Port INT,
+  UseSSL TINYINT UNSIGNED NOT NULL DEFAULT 0,
+  CanRead TINYINT UNSIGNED NOT NULL DEFAULT 1,
+  CanWrite TINYINT UNSIGNED NOT NULL DEFAULT 0,
+  Active TINYINT UNSIGNED NOT NULL DEFAULT 1,
+  AsPrimary TINYINT UNSIGNED NOT NULL DEFAULT 0,
+  Ordinal_ INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE hqserveraccess (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  FK_HQServers BIGINT NOT NULL,
+  FK_Divisions BIGINT,
+  FK_Users BIGINT,
+  Subnet VARCHAR(64),
+  Active_ TINYINT UNSIGNED NOT NULL DEFAULT 1,
+  Ordinal INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE Permissions (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  Name VARCHAR(64) NOT NULL
+);
+
+CREATE TABLE phone_codes (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  Country VARCHAR(64) NOT NULL,
+  Abbrev VARCHAR(8) NOT NULL,
+  CountryCode VARCHAR(8) NOT NULL
+);
+
+CREATE TABLE users (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  FK_CountryCode BIGINT
+);
+
+CREATE TABLE printers (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  PrinterName VARCHAR(255),
+  SerializedPrinter TEXT,
+  PK_Modified TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
+  PK_User BIGINT
+);
+
+CREATE TABLE reportheader (
+  PK_Index BIGINT AUTO_INCREMENT PRIMARY KEY,
+  FK_Users BIGINT,
+  FK_Divisions BIGINT,
+  CompanyName VARCHAR(255),
+  Address VARCHAR(255),
+  Logo BLOB,
+  LogoWidth FLOAT,
+  LogoHeight FLOAT
+);

@@ -1,16 +1,19 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Net.Mail;
 
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 using VELRINIX.App;
 
 namespace VELRINIX.DevSupport
 {
     /// <summary>
-    /// Builds the Newtonsoft serializer that knows how to write and read DataTable and Printer
-    /// values.
+    /// Builds the Newtonsoft serializer that knows how to write and read DataTable, Printer and
+    /// MailMessage values.
     /// </summary>
     class JsonConverters
     {
@@ -29,6 +32,7 @@ namespace VELRINIX.DevSupport
             sSerializer = new JsonSerializer();
             sSerializer.Converters.Add(new DTConverter());
             sSerializer.Converters.Add(new PrinterConverter());
+            sSerializer.Converters.Add(new MailConverter());
 
             return sSerializer;
         }
@@ -167,6 +171,42 @@ namespace VELRINIX.DevSupport
                 writer.WritePropertyName("duplex");
                 writer.WriteValue((int)settings.Duplex);
                 writer.WriteEndObject();
+            }
+        }
+
+        /// <summary>
+        /// Stores a MailMessage by its from, to, subject and body, since Newtonsoft can rebuild
+        /// neither its MailAddress values nor its Encoding properties.
+        /// </summary>
+        internal class MailConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(MailMessage);
+            }
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType == JsonToken.Null)
+                    return null;
+
+                JObject obj = JObject.Load(reader);
+                var message = new MailMessage();
+                message.From = new MailAddress((string)obj["from"]);
+                foreach (JToken to in obj["to"])
+                    message.To.Add((string)to);
+                message.Subject = (string)obj["subject"];
+                message.Body = (string)obj["body"];
+                return message;
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                var message = (MailMessage)value;
+                new JObject(
+                    new JProperty("from", message.From?.ToString()),
+                    new JProperty("to", new JArray(message.To.Select(x => x.ToString()))),
+                    new JProperty("subject", message.Subject),
+                    new JProperty("body", message.Body)).WriteTo(writer);
             }
         }
     }

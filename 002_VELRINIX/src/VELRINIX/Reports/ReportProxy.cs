@@ -406,6 +406,13 @@ namespace VELRINIX.Reports
         #region Email
         public void EmailReport(MailMessage inMsg)
         {
+            Stream stream = ExportToStream(ExportFormat);
+            if (stream == null)
+                return;
+            inMsg.Attachments.Add(new Attachment(stream, (ReportTitle ?? mReportName) + ".pdf", "application/pdf"));
+            using (SmtpClient smtp = new SmtpClient("mail.company.example"))
+                smtp.Send(inMsg);
+            inMsg.Dispose();
         }
         #endregion
         #region Embedded Reports
@@ -429,7 +436,8 @@ namespace VELRINIX.Reports
             Logger.gLogger.Debug("Display Report: report created");
             Reporter = new Reporter(mReportClass, inWidowTitle ?? ReportTitle);
 
-            ReportProxy.SetForegroundWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
+            if (Extensions.OSSupport.IsWindows())
+                ReportProxy.SetForegroundWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
             Logger.gLogger.Debug("Display Report: ready to show");
             Reporter.FormClosed += Reporter_FormClosed;
             Reporter.Show();
