@@ -1,11 +1,12 @@
 #!/usr/bin/env bash
 # Installs and starts what the Report Server and its tests need on a Debian machine:
-# Mono, Xvfb, MariaDB with the hq database, CUPS with a CUPS-PDF queue named PDF, and
+# Mono, Xvfb, MariaDB with the hq database, CUPS with a CUPS-PDF queue named PDF (and pdftotext
+# for the tests to read what it printed), and
 # mail.company.example pointed at this machine. Safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-packages="mono-complete xvfb xauth mariadb-server cups printer-driver-cups-pdf"
+packages="mono-complete xvfb xauth mariadb-server cups printer-driver-cups-pdf poppler-utils"
 missing=$(for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || echo "$p"; done)
 if [ -n "$missing" ]; then
   apt-get update -qq
