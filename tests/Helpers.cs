@@ -103,6 +103,18 @@ namespace Tests
         }
     }
 
+    /// <summary>Keeps the lines it is given.</summary>
+    public class ListLogger : VELRINIX.App.Logger
+    {
+        public List<string> Lines { get; } = new List<string>();
+
+        protected override void DoLog(DateTime inTimestamp, string inThread, ELogLevel inLevel, string inMessage, object inContext)
+        {
+            lock (Lines)
+                Lines.Add(inMessage);
+        }
+    }
+
     /// <summary>A client program's end of a connection to the Report Server.</summary>
     public sealed class Client : IDisposable
     {
