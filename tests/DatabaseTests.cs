@@ -366,6 +366,7 @@ namespace Tests
     {
         public CountryCodeTests()
         {
+            RunningServer.Start();
             Db.Reset();
             typeof(CountryCode).GetField("sCountryCodes", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }

@@ -14,6 +14,8 @@ using Newtonsoft.Json.Linq;
 using VELRINIX;
 using VELRINIX.DevSupport;
 using VELRINIX.Reports;
+using CrystalDecisions.CrystalReports.Engine;
+using System.Data;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,7 +26,8 @@ namespace Tests
     /// The Report Server as the program starts it (Program.Main on its own UI thread), on a port set
     /// as the local setting SERVER_PORT. Started again, on the next port, once it has stopped.
     /// A closed client keeps its slot until the server's four-minute timeout, so the server is
-    /// restarted before a sixth client would be refused.
+    /// restarted before a sixth client would be refused. Program.Main sets how text is drawn before
+    /// any window is made, so a test that makes controls starts it first.
     /// </summary>
     public static class RunningServer
     {
@@ -101,6 +104,15 @@ namespace Tests
                 Thread.Sleep(100);
             }
         }
+    }
+
+    /// <summary>A ReportProxy that shows the report document it creates.</summary>
+    public class ProxyProbe : ReportProxy
+    {
+        public ProxyProbe() { }
+        public ProxyProbe(string inName, DataTable inDT, PrimaryKey inDivision = null, bool inCanRename = true)
+            : base(inName, inDT, null, inCanRename, null, inDivision) { }
+        public ReportDocument Document { get { CreateReport(); return mReportDoc; } }
     }
 
     /// <summary>Keeps the lines it is given.</summary>

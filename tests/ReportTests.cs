@@ -18,15 +18,6 @@ namespace Tests
 {
     public class ReportTests
     {
-        /// <summary>A ReportProxy that shows the report document it creates.</summary>
-        private class ProxyProbe : ReportProxy
-        {
-            public ProxyProbe() { }
-            public ProxyProbe(string inName, DataTable inDT, PrimaryKey inDivision = null, bool inCanRename = true)
-                : base(inName, inDT, null, inCanRename, null, inDivision) { }
-            public ReportDocument Document { get { CreateReport(); return mReportDoc; } }
-        }
-
         private static DataTable Checkouts()
         {
             var dt = new DataTable("checkouts");
