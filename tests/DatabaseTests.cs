@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using CrystalDecisions.CrystalReports.Engine;
 using VELRINIX;
 using VELRINIX.Data_Access;
 using VELRINIX.Reports;
@@ -311,6 +312,11 @@ namespace Tests
             Assert.Equal("Division", division.CompanyName);
             Assert.Equal(1.5f, division.Width);
             Assert.Equal(new byte[] { 5 }, division.Logo);
+
+            var withHeader = new ProxyProbe("Reports.EQ_Checkout", null, null, true, mgr) { UseHeader = true };
+            ReportDocument header = withHeader.Document.OpenSubreport("ReportHeader.rpt");
+            Assert.Equal(2880, header.ReportDefinition.Sections["Section3"].ReportObjects["LogoObject"].Width);
+            Assert.Contains("ReportHeader.rpt\nUser\tSystem.Byte[]\t42 Main\n", new System.IO.StreamReader(withHeader.ExportToStream(ReportProxy.EFormat.ePDF)).ReadToEnd());
         }
     }
 

@@ -110,8 +110,8 @@ namespace Tests
     public class ProxyProbe : ReportProxy
     {
         public ProxyProbe() { }
-        public ProxyProbe(string inName, DataTable inDT, PrimaryKey inDivision = null, bool inCanRename = true)
-            : base(inName, inDT, null, inCanRename, null, inDivision) { }
+        public ProxyProbe(string inName, DataTable inDT, PrimaryKey inDivision = null, bool inCanRename = true, ConnMgr inConnMgr = null)
+            : base(inName, inDT, inConnMgr, inCanRename, null, inDivision) { }
         public ReportDocument Document { get { CreateReport(); return mReportDoc; } }
     }
 

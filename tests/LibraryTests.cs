@@ -138,7 +138,61 @@ namespace Tests
             Assert.True(printer.SetupReport(report));
             Assert.Equal("PDF", report.Document.PrintOptions.PrinterName);
             Assert.Equal(CrystalDecisions.Shared.PaperOrientation.Landscape, report.Document.PrintOptions.PaperOrientation);
-            Assert.Equal("Is the printer ready?", ReportsLocalization.s_AskReadyToPrint);
+        }
+    }
+
+    public class PrintPromptTests
+    {
+        public PrintPromptTests() { RunningServer.Start(); }
+
+        /// <summary>
+        /// Runs a call on the UI thread, answering its message box with inAnswer and any dialog
+        /// after it with Cancel; gives the message box's text.
+        /// </summary>
+        private static string Answered(DialogResult inAnswer, Func<Printer> inCall, out Printer outResult)
+        {
+            string text = null;
+            Printer result = null;
+            RunningServer.OnUI(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                    if (dialog == null)
+                        return;
+                    FieldInfo message = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (message != null && text == null)
+                    {
+                        text = (string)message.GetValue(dialog);
+                        dialog.DialogResult = inAnswer;
+                    }
+                    else
+                        dialog.DialogResult = DialogResult.Cancel;
+                };
+                timer.Start();
+                result = inCall();
+                timer.Dispose();
+                return 0;
+            });
+            outResult = result;
+            return text;
+        }
+
+        [Fact]
+        public void PrepareToPrint_AndGetPrinter_AskWithTheirLocalizedPrompts()
+        {
+            Printer printer = Printer.CreatePrinter(new PrinterSettings { PrinterName = "PDF" });
+            string asked = Answered(DialogResult.Yes, () => printer.PrepareToPrint("badges", "Badge", "Print badges"), out Printer chosen);
+            Assert.Same(printer, chosen);
+            Assert.Equal("Badge Please verify that the printer  is _DEVICE_NAME and that it is ready. PDF.\n" +
+                "Printer not ready: Select Yes to retry, No to skip, or Abort to stop.\nChange Printers\n\nIs the printer ready? Badge?", asked);
+            Answered(DialogResult.Cancel, () => printer.PrepareToPrint("badges", "Badge", "Print badges"), out chosen);
+            Assert.Null(chosen);
+
+            asked = Answered(DialogResult.OK, () => Printer.GetPrinter("no such operation", "No badge printer."), out chosen);
+            Assert.Equal("No badge printer.  No default printer exists. Use the \"Change Printers\" button to select a different default printer.", asked);
+            Assert.Null(chosen);
         }
     }
 

@@ -169,6 +169,8 @@ namespace Tests
             proxy.Sections["Section3"].ReportObjects["LogoObject"].Width = 2880;
             proxy.Sections["Section3"].ReportObjects["LogoObject"].EnableSuppress = true;
             proxy.ReportObjects["Title"].Text = "Checked out today";
+            proxy.SuppressSection("Section5");
+            proxy.Sections["Section4"].EnableNewPageBefore = true;
             proxy.OpenSubreport("Totals", Checkouts());
 
             // The settings travel as the command's JSON, as they reach the server.
@@ -179,6 +181,9 @@ namespace Tests
             Assert.Equal(2880, logo.Width);
             Assert.True(logo.ObjectFormat.EnableSuppress);
             Assert.Equal("Checked out today", ((TextObject)doc.ReportDefinition.ReportObjects["Title"]).Text);
+            Assert.True(doc.ReportDefinition.Sections["Section5"].SectionFormat.EnableSuppress);
+            Assert.True(doc.ReportDefinition.Sections["Section4"].SectionFormat.EnableNewPageBefore);
+            Assert.False(doc.ReportDefinition.Sections["Section3"].SectionFormat.EnableSuppress);
             Assert.Contains("Totals\nAda Lovelace\tRadio 7", new StreamReader(doc.ExportToStream(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat)).ReadToEnd());
         }
 

@@ -197,6 +197,13 @@ namespace CrystalDecisions.CrystalReports.Engine
         internal Section(string inName) { Name = inName; }
         public string Name { get; }
         public ReportObjects ReportObjects { get; } = new ReportObjects();
+        public SectionFormat SectionFormat { get; } = new SectionFormat();
+    }
+
+    public class SectionFormat
+    {
+        public bool EnableSuppress { get; set; }
+        public bool EnableNewPageBefore { get; set; }
     }
 
     public class ReportObjects : List<ReportObject>

@@ -541,8 +541,13 @@ namespace VELRINIX.Reports
             foreach (ReportSection rsec in mSections)
             {
                 Section sec = mReportDoc.ReportDefinition.Sections[rsec.Name];
-                if (sec != null)
-                    SetupSectionObjects(rsec, sec);
+                if (sec == null)
+                    continue;
+                if (rsec.Suppress != null)
+                    sec.SectionFormat.EnableSuppress = rsec.Suppress.Value;
+                if (rsec.EnableNewPageBefore != null)
+                    sec.SectionFormat.EnableNewPageBefore = rsec.EnableNewPageBefore.Value;
+                SetupSectionObjects(rsec, sec);
             }
         }
         protected void SetupSectionObjects(ReportSection rsec, Section sec)
