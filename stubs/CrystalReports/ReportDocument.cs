@@ -95,7 +95,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 
         public void ExportToDisk(ExportFormatType inFormat, string inFileName)
         {
-            File.WriteAllText(inFileName, Render(), Encoding.UTF8);
+            File.WriteAllText(inFileName, Render());
         }
 
         /// <summary>

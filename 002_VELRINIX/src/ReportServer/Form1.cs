@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using ReportServer.App;
 using VELRINIX.Reports;
@@ -18,7 +19,10 @@ namespace ReportServer
         {
             InitializeComponent();
 
-            // Made before the server starts, so that its first lines show.
+            // Made before the server starts, so that its first lines show. The list's handle is made
+            // here too: until it exists InvokeRequired answers false, and the server thread's first
+            // lines would touch the list while this thread builds it.
+            IntPtr handle = lv_Log.Handle;
             new ReportServerLogger(lv_Log);
         }
 
