@@ -35,21 +35,27 @@ namespace Tests
         private static int sClients;
         public static int Port { get; private set; }
 
-        public static void SetPortSetting(int inPort)
+        /// <summary>Sets SERVER_PORT, or removes it for null.</summary>
+        public static void SetPortSetting(int? inPort)
         {
             using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Ixvarel Protective Services\HQ\Report Server"))
-                key.SetValue("SERVER_PORT", inPort.ToString());
+                if (inPort == null)
+                    key.DeleteValue("SERVER_PORT", false);
+                else
+                    key.SetValue("SERVER_PORT", inPort.ToString());
         }
 
         public static Form Form { get { return ReportServer.ReportServer.sMainForm; } }
 
-        public static void Start()
+        public static void Start(bool inWithoutPortSetting = false)
         {
             if (ReportServer.ReportServer.sServer != null && Form != null && !Form.IsDisposed)
                 return;
             sClients = 0;
-            Port = sNextPort++;
-            SetPortSetting(Port);
+            Port = inWithoutPortSetting ? 51210 : sNextPort++;
+            SetPortSetting(inWithoutPortSetting ? (int?)null : Port);
+            // The setting's fallback is the port field's value, which a new process starts at 51210.
+            ReportServer.ReportServer.kReportServerPort = 51210;
             MethodInfo main = typeof(ReportServer.Form1).Assembly.GetType("ReportServer.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
             var thread = new Thread(() => main.Invoke(null, null)) { IsBackground = true, Name = "UI" };
             thread.SetApartmentState(ApartmentState.STA);
@@ -58,14 +64,14 @@ namespace Tests
         }
 
         /// <summary>Closes the main window, which stops the listener, then starts the program again.</summary>
-        public static void Restart()
+        public static void Restart(bool inWithoutPortSetting = false)
         {
             Start();
             var server = ReportServer.ReportServer.sServer;
             OnUI(() => { Form.Close(); return 0; });
             Until(() => ReportServer.ReportServer.sServer != server, "closing the window left the server running");
             Assert.False(Listening(Port));
-            Start();
+            Start(inWithoutPortSetting);
         }
 
         /// <summary>A slot for a new client, restarting the server when its five are taken.</summary>

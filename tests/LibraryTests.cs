@@ -278,7 +278,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Thread_StartsWithOrWithoutAnObject_CancelsWaitsAndStopsWhenItsFormCloses()
+        public void Thread_StartsWithOrWithoutAnObject_CancelsWaitsEndsOnErrorAndStopsWhenItsFormCloses()
         {
             object seen = null;
             var withObject = new VALMEMEXThread(o => seen = o, "with object", null);
@@ -293,6 +293,11 @@ namespace Tests
             Assert.False(worker.Wait(10));
             worker.WaitForTermination();
             Assert.False(worker.IsRunning);
+
+            var failing = new VALMEMEXThread(() => throw new InvalidOperationException("worker failed"), "failing", null) { ExitOnError = false };
+            failing.Start();
+            failing.Thread.Join();
+            Assert.False(failing.IsRunning);
 
             VALMEMEXThread owned = null;
             Form owner = RunningServer.OnUI(() => { var f = new Form(); f.Show(); return f; });

@@ -21,13 +21,17 @@ namespace Tests
         }
 
         [Fact]
-        public void Start_ListensOnTheSetPort_AndClosingTheWindowStopsIt()
+        public void Start_ListensOnTheSetPortOr51210_AndClosingTheWindowStopsIt()
         {
             RunningServer.Restart();
             Assert.Equal(RunningServer.Port, ReportServer.ReportServer.kReportServerPort);
             using (new Client())
                 RunningServer.Until(() => RunningServer.LogLines().Any(x => x.StartsWith("Connected to 127.0.0.1")), "no connection logged");
             Assert.Contains("Listening on port " + RunningServer.Port, RunningServer.LogLines());
+
+            RunningServer.Restart(true);
+            Assert.Equal(51210, ReportServer.ReportServer.kReportServerPort);
+            RunningServer.Restart();
         }
 
         [Fact]
