@@ -79,8 +79,10 @@ namespace Tests
         {
             Start();
             if (++sClients > 5)
+            {
                 Restart();
-            sClients = Math.Max(sClients, 1);
+                sClients = 1;
+            }
         }
 
         public static bool Listening(int inPort)

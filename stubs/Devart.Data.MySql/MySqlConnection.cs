@@ -40,9 +40,8 @@ namespace Devart.Data.MySql
     /// </summary>
     public class MySqlException : System.Data.Common.DbException
     {
-        public MySqlException(Connector.MySqlException inError) : base(inError.Message, inError) { Code = inError.Number; }
-        public int Code { get; }
-        public override int ErrorCode { get { return Code; } }
+        public MySqlException(Connector.MySqlException inError) : base(inError.Message, inError) { ErrorCode = inError.Number; }
+        public override int ErrorCode { get; }
     }
 
     public class MySqlConnection : IDisposable
