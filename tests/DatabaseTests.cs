@@ -48,7 +48,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ConnMgr_FailsOverToTheNextServer_AndReportsARefusedLogin()
+        public async System.Threading.Tasks.Task ConnMgr_FailsOverToTheNextServer_AndReportsARefusedLogin()
         {
             AddServer("down", 3399, true, 0);
             long up = AddServer("up", 3306, true, 1);
@@ -60,9 +60,34 @@ namespace Tests
             Assert.True(conn.Connected);
             Assert.Equal(up, mgr.ServerManager.WriteableServer.Key.Index);
 
-            ConnMgr refused = Db.ConnMgr();
-            Assert.Null(refused.Connect("hq", "wrong", "hq", false));
-            Assert.Contains("Access denied", refused.Error);
+            // With the servers loaded, a refused login comes back null at once, after the down
+            // read server has been passed over.
+            var refused = System.Threading.Tasks.Task.Run(() => mgr.Connect("hq", "wrong", "hq", false));
+            Assert.Same(refused, await System.Threading.Tasks.Task.WhenAny(refused, System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(60))));
+            Assert.Null(await refused);
+            Assert.Equal("Could not connect to the database server", mgr.Error);
+        }
+
+        [Fact]
+        public void Reset_ReconnectsAQueryToTheReadServer_AndANonQueryToTheWriteServer()
+        {
+            long read = AddServer("read", 3306, false, 0);
+            Db.Exec("UPDATE hqservers SET Address='localhost' WHERE PK_Index=@p0", read);
+            AddServer("write", 3306, true, 1);
+            ConnMgr mgr = Db.ConnMgr();
+            mgr.Connect(false).Close();
+
+            var write = new NonQuery(mgr, "SELECT 1");
+            var query = new Query(mgr, "SELECT 1", "one");
+            foreach (QueryBase dropped in new QueryBase[] { write, query })
+            {
+                dropped.GetConnection().Kill();
+                dropped.Reset("SELECT 1", mgr);
+            }
+            Assert.Equal(Db.Host, ((Connection_MySQL)write.GetConnection()).Conn.Host);
+            Assert.Equal("localhost", ((Connection_MySQL)query.GetConnection()).Conn.Host);
+            write.Close();
+            query.Close();
         }
 
         [Fact]
@@ -374,6 +399,11 @@ namespace Tests
         {
             RunningServer.Start();
             Db.Reset();
+            ClearCache();
+        }
+
+        private static void ClearCache()
+        {
             typeof(CountryCode).GetField("sCountryCodes", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
@@ -385,10 +415,20 @@ namespace Tests
             long user = (long)Db.Exec("INSERT users SET FK_CountryCode=@p0", mexico);
             ConnMgr mgr = Db.ConnMgr(new PrimaryKey(user, PrimaryKey.EOwner.eUnknown));
 
+            // No user key, or a user with no preferred code: the first country by name is the default.
+            long none = (long)Db.Exec("INSERT users SET FK_CountryCode=NULL");
+            foreach (ConnMgr plain in new[] { Db.ConnMgr(), Db.ConnMgr(new PrimaryKey(none, PrimaryKey.EOwner.eUnknown)) })
+            {
+                Assert.Equal(new[] { "Mexico" }, CountryCode.CountryCodes(plain, false).Where(x => x.Default).Select(x => x.Text));
+                ClearCache();
+            }
+
             List<CountryCode> codes = CountryCode.CountryCodes(mgr, true);
             Assert.Equal(new[] { "MX", "US" }, codes.Select(x => x.Text));
             Assert.True(codes[0].Default);
-            Assert.Equal("United States", new CountryCode(mgr, codes[1].Key).Country);
+            var byKey = new CountryCode(mgr, codes[1].Key);
+            Assert.Equal(new[] { "United States", "United States" }, new[] { byKey.Country, byKey.Text });
+            Assert.Equal("US", new CountryCode(mgr, codes[1].Key, true).Text);
 
             var combo = new ComboBox();
             var label = new Label();

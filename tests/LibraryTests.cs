@@ -366,6 +366,13 @@ namespace Tests
             Assert.Equal(typeof(int), back.Columns["Age"].DataType);
             Assert.Equal(36, back.Rows[0]["Age"]);
             Assert.True(back.Rows[1].IsNull("Age"));
+
+            // A report with no table of its own: the properties after "mDT": null come back intact.
+            var report = new ReportProxy("Reports.EQ_Checkout", null) { Destination = ReportProxy.EDest.stream };
+            report.SetupPrinter(Printer.CreatePrinter(new PrinterSettings { PrinterName = "PDF" }));
+            ReportProxy sent = JToken.FromObject(report, JsonConverters.CreateSerializer()).ToObject<ReportProxy>(JsonConverters.CreateSerializer());
+            Assert.Equal("HQReports.Reports.EQ_Checkout", sent.mReportName);
+            Assert.Equal(ReportProxy.EDest.stream, sent.Destination);
         }
 
         [Fact]

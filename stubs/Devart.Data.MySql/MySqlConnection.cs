@@ -35,13 +35,17 @@ namespace Devart.Data.MySql
     public delegate void MySqlInfoMessageEventHandler(object sender, MySqlInfoMessageEventArgs e);
 
     /// <summary>
-    /// ErrorCode is the server's error number (1045 for a refused login, 1042 for an unreachable
-    /// host), not the HRESULT that a DbException carries by default.
+    /// An error the server answered (it carries an SQL state: a refused login, an unknown database)
+    /// keeps the ErrorCode a DbException has by default; one raised here, such as an unreachable
+    /// host (1042), has its error number as ErrorCode.
     /// </summary>
     public class MySqlException : System.Data.Common.DbException
     {
-        public MySqlException(Connector.MySqlException inError) : base(inError.Message, inError) { ErrorCode = inError.Number; }
-        public override int ErrorCode { get; }
+        public MySqlException(Connector.MySqlException inError) : base(inError.Message, inError)
+        {
+            if (inError.SqlState == null)
+                HResult = inError.Number;
+        }
     }
 
     public class MySqlConnection : IDisposable

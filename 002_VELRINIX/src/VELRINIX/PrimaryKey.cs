@@ -36,9 +36,9 @@ namespace VELRINIX
         }
 
         /// <summary>
-        /// A boxed value, such as a DataRow cell; any integer type is taken.
+        /// A boxed value, such as a DataRow cell; any integer type is taken, and a NULL column gives 0.
         /// </summary>
-        public PrimaryKey(object inValue, EOwner inOwner) : this(Convert.ToInt64(inValue), inOwner)
+        public PrimaryKey(object inValue, EOwner inOwner) : this(inValue is DBNull ? 0 : Convert.ToInt64(inValue), inOwner)
         {
         }
 

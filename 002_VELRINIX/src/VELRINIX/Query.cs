@@ -65,11 +65,11 @@ namespace VELRINIX
     public void Reset(string inSQL, ConnMgr inConnMgr)
     {
       // A dead connection is dropped and a new one made; write access is asked for only when this
-      // is a Query.
+      // is a NonQuery.
       if (!mConn.Ping())
       {
         mConn.Kill();
-        mConn = inConnMgr.Connect(this is Query);
+        mConn = inConnMgr.Connect(this is NonQuery);
       }
       CreateCommand(mConn, inSQL);
     }

@@ -47,6 +47,7 @@ namespace VELRINIX.Data_Access
                 if (cc.Key == inKey)
                 {
                     Update(cc);
+                    SetItems(cc.Text, null);
                     return;
                 }
             }

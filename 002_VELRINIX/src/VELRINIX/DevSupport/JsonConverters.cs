@@ -49,6 +49,9 @@ namespace VELRINIX.DevSupport
             }
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
+                if (reader.TokenType == JsonToken.Null)
+                    return null;
+
                 DataTable dataTable = new DataTable();
 
                 // Moves off StartObject onto the first property name. The loop below stops on the
