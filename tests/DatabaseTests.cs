@@ -116,6 +116,7 @@ namespace Tests
             Assert.Equal("first", first.TableName);
             Assert.Equal(1L, Convert.ToInt64(first.Rows[0]["a"]));
             Assert.Equal("two", query.DataTable("second").Rows[0]["b"]);
+            Assert.Equal(2, query.DataSet.Tables.Count);
             query.Close();
 
             DataTable empty = query.Run();
@@ -342,6 +343,11 @@ namespace Tests
             ReportDocument header = withHeader.Document.OpenSubreport("ReportHeader.rpt");
             Assert.Equal(2880, header.ReportDefinition.Sections["Section3"].ReportObjects["LogoObject"].Width);
             Assert.Contains("ReportHeader.rpt\nUser\tSystem.Byte[]\t42 Main\n", new System.IO.StreamReader(withHeader.ExportToStream(ReportProxy.EFormat.ePDF)).ReadToEnd());
+
+            // A company with no logo still gets its header.
+            Db.Exec("INSERT reportheader SET FK_Users=43, CompanyName='No logo', Address='43 Main'");
+            var noLogo = new ProxyProbe("Reports.EQ_Checkout", null, null, true, Db.ConnMgr(new PrimaryKey(43, PrimaryKey.EOwner.eUnknown))) { UseHeader = true };
+            Assert.Contains("ReportHeader.rpt\nNo logo\t\t43 Main\n", new System.IO.StreamReader(noLogo.ExportToStream(ReportProxy.EFormat.ePDF)).ReadToEnd());
         }
     }
 
@@ -390,6 +396,11 @@ namespace Tests
             Assert.Equal("es", mgr.ReadLocalSetting("USER_CULTURE"));
             Assert.Same(CLang.Spanish, CLang.GetSavedUserCulture(mgr));
             CLang.SaveUserCulture(mgr, CLang.English);
+
+            // The user list's login refused: no languages can be loaded, and the saved culture still applies.
+            Db.Reset();
+            CLang.SetupDefaultCulture(new ConnMgr(Connection.EConnProtocol.eMySQL, new Server("local", Db.Host, 3306), "hq", "hq", "hq", "hq", "wrong", "hq"), null);
+            Assert.Same(CLang.English, CLang.Default);
         }
     }
 

@@ -227,6 +227,18 @@ namespace Tests
             Assert.Contains("T1\t", written);
             Assert.Contains("Error\tsecond", written);
             Assert.StartsWith("Srv " + DateTime.Today.ToString("yyyy-MM-dd"), Path.GetFileName(Directory.GetFiles(folder).Single()));
+
+            // Named by thread: each thread's lines go to its own file.
+            var byThread = new FileLogger("Srv", "ReportServerTests") { LogsPath = Path.Combine(folder, "threads") };
+            foreach (string name in new[] { "one", "two" })
+            {
+                var thread = new Thread(() => byThread.Log("from " + name)) { Name = name };
+                thread.Start();
+                thread.Join();
+            }
+            byThread.Close();
+            foreach (string name in new[] { "one", "two" })
+                Assert.EndsWith("Info\tfrom " + name + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "threads", "Srv " + DateTime.Today.ToString("yyyy-MM-dd") + " " + name + ".log")));
         }
 
         [Fact]
@@ -258,6 +270,14 @@ namespace Tests
                 Assert.Contains("User: tester", sent);
                 Assert.Contains("Error  mailed", sent);
                 Assert.DoesNotContain("not mailed", sent);
+
+                // Options set on a MultiLogger reach an e-mail logger added after.
+                var routed = new MultiLogger();
+                routed.SetEmailOptions("mail.company.example", "reports@company.example", "boss@company.example");
+                routed.AddOutputLogger(new EmailLogger("Routed"));
+                routed.Error("routed");
+                RunningServer.Until(() => { lock (mail.Messages) return mail.Messages.Count > 1; }, "no second mail arrived");
+                Assert.Contains("boss@company.example", mail.Messages[1]);
             }
         }
     }
@@ -293,6 +313,8 @@ namespace Tests
             Assert.False(worker.Wait(10));
             worker.WaitForTermination();
             Assert.False(worker.IsRunning);
+            var cancelledFirst = new VALMEMEXThread(() => { }, "cancelled first", null) { Cancel = true };
+            Assert.True(cancelledFirst.Wait(5000));
 
             var failing = new VALMEMEXThread(() => throw new InvalidOperationException("worker failed"), "failing", null) { ExitOnError = false };
             failing.Start();
@@ -338,6 +360,7 @@ namespace Tests
                     return view.Items.Cast<ListViewItem>().Select(x => x.Text).ToArray();
                 }
             }));
+            Assert.Equal(0, new PKItemComparer(0).Compare(new PKListItem(new[] { "same" }), new PKListItem(new[] { "same" })));
 
             Assert.True(new PKTreeNode<int>("new").New);
             Assert.Equal(5L, new PKTreeNode(new PKTreeNode(row, "Radio")).Key.Index);
@@ -379,13 +402,14 @@ namespace Tests
         public void Extract_ReadsTheTypesThatTheDatabaseGives()
         {
             var table = new DataTable();
-            foreach (Type t in new[] { typeof(byte), typeof(bool), typeof(long), typeof(int), typeof(string), typeof(DateTime) })
+            foreach (Type t in new[] { typeof(byte), typeof(bool), typeof(long), typeof(int), typeof(string), typeof(DateTime), typeof(ulong) })
                 table.Columns.Add(t.Name, t);
-            table.Rows.Add((byte)1, true, 7L, 3, "x", DBNull.Value);
+            table.Rows.Add((byte)1, true, 7L, 3, "x", DBNull.Value, 1UL);
             DataRow row = table.Rows[0];
 
             Assert.True(Query.ExtractBool(row, "Byte"));
-            Assert.False(Query.ExtractBool(row, "Boolean"));
+            Assert.True(Query.ExtractBool(row, "Boolean"));
+            Assert.True(Query.ExtractBool(row, "UInt64"));
             Assert.True(Query.ExtractBool(row, "DateTime", true));
             Assert.Equal(7L, Query.ExtractInt64(row, "Int64"));
             Assert.Equal(0L, Query.ExtractInt64(row, "Int32"));

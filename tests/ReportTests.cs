@@ -107,6 +107,14 @@ namespace Tests
             Assert.Equal("Checkouts", RunningServer.OnUI(() => reporter.Text));
             AssertRendering(RunningServer.OnUI(() => reporter.Viewer.Controls[0].Text));
             RunningServer.OnUI(() => { reporter.Close(); return 0; });
+
+            // A report loaded from a file shows too.
+            string file = Path.Combine(Path.GetTempPath(), "Saved.rpt");
+            File.WriteAllText(file, "");
+            var loaded = new ReportProxy(file, Checkouts(), null, false);
+            RunningServer.OnUI(() => { loaded.DisplayReport("Saved"); return 0; });
+            Assert.NotNull(loaded.Reporter);
+            RunningServer.OnUI(() => { loaded.Reporter.Close(); return 0; });
         }
 
         [Fact]

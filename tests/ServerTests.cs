@@ -69,34 +69,24 @@ namespace Tests
         [Fact]
         public void Client_SendAwaitingResponse_MatchesItById_AndRaisesResponseReceived()
         {
-            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            Loopback((tcp, peer) =>
             {
-                using (var tcp = new TcpClient("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port))
-                using (TcpClient peer = listener.AcceptTcpClient())
-                {
-                    var grammar = new GrammarCommand("A sentence.");
-                    Command raised = null;
-                    grammar.ResponseReceived += x => raised = x;
-                    grammar.Send(new VELRINIX.TCPWriter(tcp.GetStream()));
+                var grammar = new GrammarCommand("A sentence.");
+                Command raised = null;
+                grammar.ResponseReceived += x => raised = x;
+                grammar.Send(new VELRINIX.TCPWriter(tcp.GetStream()));
 
-                    var received = (Command)new VELRINIX.TCPReader(peer.GetStream(), peer).ReadObject();
-                    received.Process(new VELRINIX.TCPWriter(peer.GetStream()), null);
-                    var reply = (Command)new VELRINIX.TCPReader(tcp.GetStream(), tcp).ReadObject();
+                var received = (Command)new VELRINIX.TCPReader(peer.GetStream(), peer).ReadObject();
+                received.Process(new VELRINIX.TCPWriter(peer.GetStream()), null);
+                var reply = (Command)new VELRINIX.TCPReader(tcp.GetStream(), tcp).ReadObject();
 
-                    Assert.NotSame(grammar, reply);
-                    Assert.True(Command.Process(reply));
-                    Assert.Same(grammar, raised);
-                    Assert.True(grammar.HasResponse);
-                    Assert.Same(reply, grammar.Response);
-                    Assert.False(Command.Process(reply));
-                }
-            }
-            finally
-            {
-                listener.Stop();
-            }
+                Assert.NotSame(grammar, reply);
+                Assert.True(Command.Process(reply));
+                Assert.Same(grammar, raised);
+                Assert.True(grammar.HasResponse);
+                Assert.Same(reply, grammar.Response);
+                Assert.False(Command.Process(reply));
+            });
         }
 
         [Fact]
@@ -140,22 +130,63 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void Reader_TakesLinesEmptyLinesAndStreams_AndALineThatOutgrowsItsBuffer()
+        {
+            Loopback((tcp, peer) =>
+            {
+                var writer = new VELRINIX.TCPWriter(tcp.GetStream());
+                var reader = new VELRINIX.TCPReader(peer.GetStream(), peer);
+                writer.WriteLine("first");
+                writer.WriteLine("");
+                writer.WriteLine("third");
+                writer.Write(new byte[] { 1, 2, 3 });
+                Assert.Equal("first", reader.ReadLine());
+                Assert.Equal("", reader.ReadLine());
+                Assert.Equal("third", reader.ReadLine());
+                var bytes = new byte[3];
+                Assert.Equal(3, reader.ReadStream().Read(bytes, 0, 3));
+                Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+
+                // The rest of a long line arrives once the buffer is nearly full.
+                string longLine = new string('x', 600);
+                byte[] partial = Encoding.UTF8.GetBytes("short\r" + longLine.Substring(0, 590));
+                tcp.GetStream().Write(partial, 0, partial.Length);
+                Thread.Sleep(300);
+                Assert.Equal("short", reader.ReadLine());
+                writer.WriteLine(longLine.Substring(590));
+                Thread.Sleep(300);
+                Assert.Equal(longLine, reader.ReadLine());
+            });
+        }
+
         private static byte[] Encode(Command inCommand)
         {
             var ms = new MemoryStream();
+            Loopback((tcp, peer) =>
+            {
+                inCommand.Send(new VELRINIX.TCPWriter(tcp.GetStream()));
+                tcp.Client.Shutdown(SocketShutdown.Send);
+                peer.GetStream().CopyTo(ms);
+            });
+            return ms.ToArray();
+        }
+
+        /// <summary>Runs the test with both ends of a loopback connection.</summary>
+        private static void Loopback(Action<TcpClient, TcpClient> inTest)
+        {
             var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
+            try
             {
                 using (var tcp = new TcpClient("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port))
                 using (TcpClient peer = listener.AcceptTcpClient())
-                {
-                    inCommand.Send(new VELRINIX.TCPWriter(tcp.GetStream()));
-                    tcp.Client.Shutdown(SocketShutdown.Send);
-                    peer.GetStream().CopyTo(ms);
-                }
+                    inTest(tcp, peer);
             }
-            listener.Stop();
-            return ms.ToArray();
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

@@ -105,47 +105,14 @@ namespace Devart.Data.MySql
     }
 
     /// <summary>
-    /// Each Fill takes the next result set of one execution of the command, so a batch of
-    /// statements fills one table a call, in order.
+    /// Each Fill runs the command once and fills a table for each of its result sets, as any
+    /// DbDataAdapter does.
     /// </summary>
     public class MySqlDataAdapter : DbDataAdapter
     {
-        private DbDataReader mReader;
-
         public MySqlDataAdapter(MySqlCommand inSelectCommand)
         {
             SelectCommand = inSelectCommand;
-        }
-
-        protected override int Fill(DataSet dataSet, int startRecord, int maxRecords, string srcTable, IDbCommand command, CommandBehavior behavior)
-        {
-            if (mReader == null)
-                mReader = ((DbCommand)command).ExecuteReader();
-            DataTable table = dataSet.Tables.Contains(srcTable) ? dataSet.Tables[srcTable] : dataSet.Tables.Add(srcTable);
-            if (mReader.IsClosed)
-                return 0;
-
-            var columns = new DataColumn[mReader.FieldCount];
-            for (int i = 0; i < columns.Length; i++)
-            {
-                // A repeated column name gets a number, as DbDataAdapter names it.
-                string name = mReader.GetName(i);
-                for (int n = 1; columns.Take(i).Any(c => c.ColumnName == name); n++)
-                    name = mReader.GetName(i) + n;
-                columns[i] = table.Columns[name] ?? table.Columns.Add(name, mReader.GetFieldType(i));
-            }
-            int rows = 0;
-            while (mReader.Read())
-            {
-                DataRow row = table.NewRow();
-                for (int i = 0; i < columns.Length; i++)
-                    row[columns[i]] = mReader.GetValue(i);
-                table.Rows.Add(row);
-                rows++;
-            }
-            if (!mReader.NextResult())
-                mReader.Close();
-            return rows;
         }
     }
 }

@@ -292,11 +292,11 @@ namespace VELRINIX
 
 		public static CLang GetLanguage(ConnMgr inConnMgr, string inCode, bool inCreateIfNotFound = true)
 		{
-			// Ensure languages has been loaded
-			if (sLanguages == null)
-				GetLanguages(inConnMgr);
+			// Ensure languages has been loaded; while the database cannot be reached, English and
+			// Spanish are looked at, and the next call tries the database again.
+			List<CLang> languages = sLanguages ?? GetLanguages(inConnMgr) ?? new List<CLang> { English, Spanish };
 			// First try to find names whose code matchs inCode
-			foreach (CLang language in sLanguages)
+			foreach (CLang language in languages)
 				if (language.Code == inCode)
 					return language;
 			//  Secondly try to find names whose code matchs the two first characters of inCode
@@ -304,7 +304,7 @@ namespace VELRINIX
 			{
 				// For example "es-MX" becomes "es", which matches Spanish.
 				string sShortCode = inCode.Substring(0, 2);
-				foreach (CLang language in sLanguages)
+				foreach (CLang language in languages)
 					if (language.Code == sShortCode)
 						return language;
 			}

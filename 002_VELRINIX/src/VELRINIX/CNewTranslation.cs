@@ -92,8 +92,14 @@ namespace VELRINIX
 				insertTrans.AddInputParameter( "@Owner", (Int32)mOwner );
 				insertTrans.AddInputParameter( "@OwnerKey", mOwnerKey );
 				insertTrans.AddInputParameter( "@Tag", mTag );
-				insertTrans.Run();
-				insertTrans.Close();
+				try
+				{
+					insertTrans.Run();
+				}
+				finally
+				{
+					insertTrans.Close();
+				}
 			}
 		}
 

@@ -174,8 +174,12 @@ namespace VELRINIX
 				string sql = "DELETE FROM translations WHERE " + PrimaryKey.WhereClause;
 				NonQuery qry = new NonQuery(inConnMgr, sql);
 				mTranslationKey.AddWhereParms(qry);
-				qry.Run();
-				qry.Close();
+				try {
+					qry.Run();
+				}
+				finally {
+					qry.Close();
+				}
 				return;
 			}
 			else if (New) {
@@ -188,8 +192,12 @@ namespace VELRINIX
 				NonQuery qry = new NonQuery(inConnMgr, sql);
 				mTranslationKey.AddWhereParms(qry);
 				qry.AddInputParameter("@TranslatedText", mTranslation);
-				qry.Run();
-				qry.Close();
+				try {
+					qry.Run();
+				}
+				finally {
+					qry.Close();
+				}
 			}
 		}
 

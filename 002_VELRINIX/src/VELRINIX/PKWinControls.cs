@@ -313,7 +313,7 @@ namespace VELRINIX
     public bool InitialCheck { set => mInitialCheck = value; get => mInitialCheck; }
 
     //Commonly used methods.
-    public PrimaryKey Key { set { mKey = value; mNew = false; } get { return mKey; } }
+    public PrimaryKey Key { set { mKey = value; mNew = (mKey == null); } get { return mKey; } }
     public bool New { set => mNew = value; get => mNew; }
     public bool Changed { set => mChanged = value; get => mChanged; }
     public bool Deleted { set => mDeleted = value; get => mDeleted; }
@@ -441,8 +441,8 @@ namespace VELRINIX
   
       // The comparison ignores case, so "abc" and "ABC" tie.
       int result = string.Compare( x1.SubItems[mColumn].Text, y1.SubItems[mColumn].Text, true);
-      // Ties in the first column fall back to the second column, which must then exist.
-      if (result == 0 && mColumn == 0)
+      // Ties in the first column fall back to the second column, where both items have one.
+      if (result == 0 && mColumn == 0 && x1.SubItems.Count > 1 && y1.SubItems.Count > 1)
         result = string.Compare(x1.SubItems[1].Text, y1.SubItems[1].Text, true);
       return result;
     }

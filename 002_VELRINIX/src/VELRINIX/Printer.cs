@@ -287,6 +287,10 @@ namespace VELRINIX
                 catch
                 {
                 }
+                finally
+                {
+                    key?.Close();
+                }
             }
             return false;
         }

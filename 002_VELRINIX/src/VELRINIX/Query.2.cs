@@ -116,12 +116,13 @@ namespace VELRINIX
 					// result.
 					mDataSet = new DataSet();
 					//This is dynamic to accommodate multiple result sets being returned by the server
-					//Data comes back in the order that the fill operations execute.
-					foreach (string table in mTables) {
-						// Each Fill consumes the next result set from the server, so mTables must
-						// list the names in the same order as the statements in the SQL.
-						adapter.Fill(mDataSet, table);
+					//Data comes back in the order that the statements execute.
+					for (int i = 0; i < mTables.Count; i++) {
+						// One Fill runs the SQL once and names its result sets Table, Table1, ...;
+						// mTables must list the names in the same order as the statements.
+						adapter.TableMappings.Add(i == 0 ? "Table" : "Table" + i, (string)mTables[i]);
 					}
+					adapter.Fill(mDataSet);
 					// Only the first table is returned; further result sets stay reachable through
 					// DataSet or DataTable(name).
 					return (mDataSet.Tables[0]);
@@ -259,18 +260,22 @@ namespace VELRINIX
 			}
 			int value = 0;
 			object obj = inRow[inField];
-			// Covers the integer widths a MySQL boolean or bit column may arrive as. Any other
-			// type, including bool itself, counts as false.
-			if (obj is Byte) {
+			// Covers the types a MySQL boolean or bit column may arrive as. Any other type counts
+			// as false.
+			if (obj is bool) {
+				value = (bool)obj ? 1 : 0;
+			}
+			else if (obj is SByte || obj is UInt16 || obj is UInt32 || obj is UInt64) {
+				value = Convert.ToDecimal(obj) != 0 ? 1 : 0;
+			}
+			else if (obj is Byte) {
 				value = (Byte)obj;
 			}
 			else if (obj is Int32) {
 				value = (Int32)obj;
 			}
 			else if (obj is Int64) {
-				// Narrowing to int drops the high 32 bits, so a value like 0x100000000 reads as
-				// false.
-				value = (int)(Int64)obj;
+				value = (Int64)obj != 0 ? 1 : 0;
 			}
 			else if (obj is Int16) {
 				value = (Int16)obj;
@@ -329,8 +334,13 @@ namespace VELRINIX
 			string sql = "SELECT " + inField + " FROM " + inTable + " WHERE " + PrimaryKey.WhereClause;
 			Query qry = new Query(inConnMgr, sql, inTable, false);
 			inKey.AddWhereParms(qry);
-			DataTable tbl = qry.Run();
-			qry.Close();
+			DataTable tbl;
+			try {
+				tbl = qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
 			if (tbl.Rows.Count == 0) {
 				return (null);
 			}
@@ -397,8 +407,13 @@ namespace VELRINIX
 			string sql = $"SELECT {inField} FROM {inTable} WHERE {inKeyField}=@Key";
 			Query qry = new Query(inConnMgr, sql, inTable, false);
 			qry.AddInputParameter("@Key", inKey);
-			DataTable tbl = await qry.RunAsync();
-			qry.Close();
+			DataTable tbl;
+			try {
+				tbl = await qry.RunAsync();
+			}
+			finally {
+				qry.Close();
+			}
 			if (tbl.Rows.Count == 0) {
 				return (null);
 			}
@@ -523,8 +538,12 @@ namespace VELRINIX
 			NonQuery qry = new NonQuery(inConnMgr, sql);
 			inKey.AddWhereParms(qry);
 			qry.AddInputParameter("@Field", inValue);
-			qry.Run();
-			qry.Close();
+			try {
+				qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
 		}
 
 		public static void Touch(ConnMgr inConnMgr, PrimaryKey inKey, string inTable)

@@ -82,6 +82,7 @@ namespace VELRINIX
                 return null;
             MemoryStream s = new MemoryStream();
             s.Write(buffer, 0, buffer.Length);
+            s.Position = 0;
             return s;
         }
 
@@ -133,6 +134,8 @@ namespace VELRINIX
                                 return null;
                             System.Threading.Thread.Yield();
                         }
+                        else
+                            i = start_index = mBufferDataUsed;
                         continue;
                     }
                     byte    b = mBuffer[i++];
@@ -140,7 +143,10 @@ namespace VELRINIX
                     {
                         int cb = i - start_index;
                         if (cb == 1)
+                        {
+                            mBufferDataUsed += cb;
                             return "";
+                        }
 
                         string  s = Encoding.UTF8.GetString(mBuffer, start_index, cb - 1);
                         mBufferDataUsed += cb;
@@ -241,8 +247,7 @@ namespace VELRINIX
         {
             byte[]  buffer = Encoding.UTF8.GetBytes(line);
             mStream.Write(buffer, 0, buffer.Length);
-            Write("\r");
-            mStream.WriteByte(0);
+            mStream.WriteByte((byte)'\r');
         }
 
         public void Write(string line)

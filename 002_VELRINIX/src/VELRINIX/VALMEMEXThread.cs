@@ -221,7 +221,7 @@ namespace VELRINIX
 									+ ex.Message
 									+ "\n\n" + ex.StackTrace,
 									CTranslator.TranslateInternal( "s_AppTermThreadTitle", "HQ - Fatal Error" ),
-									MessageBoxButtons.OK, MessageBoxIcon.Asterisk );
+									MessageBoxButtons.OK, MessageBoxIcon.Error );
 
 					// Application.Exit only asks the message loops to close, so the worker goes on
 					// to clear mRunning below.
@@ -257,10 +257,11 @@ namespace VELRINIX
 		//========================================================================================
 		public bool Wait( int inMSTimeout )
 		{
-			// The semaphore is created on first wait with a count of zero and a maximum of one, so
-			// a wait blocks until a cancel or CancelWait releases it.
+			// The semaphore is created on first wait with a maximum of one, already released when
+			// the thread was cancelled before; otherwise a wait blocks until a cancel or
+			// CancelWait releases it.
 			if( mSemaphore == null )
-				mSemaphore = new Semaphore( 0, 1 );
+				mSemaphore = new Semaphore( mCancelThread ? 1 : 0, 1 );
 
 			// Returns true when woken by a release and false when the timeout expires.
 			return mSemaphore.WaitOne( inMSTimeout, false );

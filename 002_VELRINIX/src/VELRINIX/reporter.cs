@@ -22,7 +22,7 @@ namespace VELRINIX
 
         #region Properties
 
-        public ReportClass    Report     { get; private set; }
+        public ReportDocument Report     { get; private set; }
         /// <summary>
         /// Reads the window caption, so it follows any later change to Text. A null title gives
         /// "Report".
@@ -32,7 +32,7 @@ namespace VELRINIX
         #endregion
         #region Constructor...
 
-        public Reporter(ReportClass inReport, string inTitle)
+        public Reporter(ReportDocument inReport, string inTitle)
         {
             InitializeComponent();
 
@@ -80,7 +80,7 @@ namespace VELRINIX
         /// Returns false when OpenSubreport gives null. Otherwise the sub-report is filled from
         /// inDT on the same report instance the viewer shows.
         /// </summary>
-        public static bool SetupSubReport(ReportClass inReport, string inName, DataTable inDT)
+        public static bool SetupSubReport(ReportDocument inReport, string inName, DataTable inDT)
         {
             ReportDocument tmpFormat = inReport.OpenSubreport(inName);
 

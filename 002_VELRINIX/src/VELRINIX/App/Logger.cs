@@ -140,11 +140,10 @@ namespace VELRINIX.App
         public virtual void Debug(string inMessage, byte[] inBytes)
         {
             var sb = new StringBuilder(inMessage);
-            // Each byte is written in hex with no padding, so 0x0A comes out as "A". The output
-            // therefore cannot be split back into bytes.
+            // Each byte is written as two hex digits, so 0x0A comes out as "0A".
             sb.AppendFormat(" - {0} Bytes: ", inBytes.Length);
             foreach (byte b in inBytes)
-                sb.AppendFormat("{0:X}", b);
+                sb.AppendFormat("{0:X2}", b);
             Debug(sb.ToString());
         }
         #endregion
@@ -215,7 +214,8 @@ namespace VELRINIX.App
                 if (Username != null)
                     body = $"User: {Username}\r\n\r\n" + body;
                 // The send runs asynchronously and only errors raised before it starts are caught.
-                // The client is never disposed.
+                // The client is disposed once the send completes.
+                client.SendCompleted += (sender, e) => client.Dispose();
                 client.SendAsync(mMailFromAddress, mMailToAddress, inTitle, body, null);
             }
             catch { }
@@ -242,6 +242,7 @@ namespace VELRINIX.App
         string mPrefix;
         string mPath;
         DateTime mCurrentDate;
+        string mCurrentThread;
         bool mUseThreadAsName;
 
         private StreamWriter mLogWriter;
@@ -275,8 +276,8 @@ namespace VELRINIX.App
         }
 
         /// <summary>
-        /// Keeps one writer open and reopens it when the date changes. The file name is fixed at
-        /// that moment, so a later thread's name does not change which file is used.
+        /// Keeps one writer open and reopens it when the date changes, or, when the thread names
+        /// the file, when another thread logs.
         /// </summary>
         public override void LogToFile(string inPrefix, DateTime inTimestamp, string inThread, ELogLevel inLevel, string inMessage, object inContext = null)
         {
@@ -288,7 +289,7 @@ namespace VELRINIX.App
 
                 lock (this)
                 {
-                    if (mLogWriter != null && mCurrentDate != DateTime.Today)
+                    if (mLogWriter != null && (mCurrentDate != DateTime.Today || (mUseThreadAsName && mCurrentThread != inThread)))
                     {
                         mLogWriter.Close();
                         mLogWriter = null;
@@ -296,6 +297,7 @@ namespace VELRINIX.App
                     if (mLogWriter == null)
                     {
                         mCurrentDate = DateTime.Today;
+                        mCurrentThread = inThread;
                         var path = string.Format(@"{0}\{1}{2}{3:yyyy-MM-dd}{4}{5}.log",
                             mPath, inPrefix ?? "", inPrefix == null ? "" : " ", mCurrentDate,
                             (mUseThreadAsName && inThread != null) ? " " : "", (mUseThreadAsName && inThread != null) ? inThread : "");
@@ -309,6 +311,15 @@ namespace VELRINIX.App
                 }
             }
             catch { }
+        }
+
+        public override void Close()
+        {
+            lock (this)
+            {
+                mLogWriter?.Close();
+                mLogWriter = null;
+            }
         }
     }
 
@@ -335,6 +346,8 @@ namespace VELRINIX.App
     {
         public TraceLogger()
         {
+            // The trace indent level shows the section, so the message itself is not indented.
+            IndentSections = false;
         }
 
         protected override void DoLog(DateTime inTimestamp, string inThread, ELogLevel inLevel, string inMessage, object inContext)
@@ -372,10 +385,11 @@ namespace VELRINIX.App
         }
 
         /// <summary>
-        /// Base fields are not updated here, so loggers added later get the original addresses.
+        /// The options are kept here too, so loggers added later get them.
         /// </summary>
         public override void SetEmailOptions(string inSMTPServer, string inFrom, string inTo)
         {
+            base.SetEmailOptions(inSMTPServer, inFrom, inTo);
             lock (mOutputLoggers)
             {
                 foreach (var logger in mOutputLoggers)

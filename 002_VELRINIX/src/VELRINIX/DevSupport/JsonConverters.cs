@@ -22,19 +22,19 @@ namespace VELRINIX.DevSupport
         /// <summary>
         /// Returns one shared serializer, created on the first call. The null check has no lock, so
         /// two threads making the first call together can each build one, and the last to be
-        /// assigned wins.
+        /// assigned wins; it is shared only once its converters are added.
         /// </summary>
         public static JsonSerializer CreateSerializer()
         {
             if (sSerializer != null)
                 return sSerializer;
 
-            sSerializer = new JsonSerializer();
-            sSerializer.Converters.Add(new DTConverter());
-            sSerializer.Converters.Add(new PrinterConverter());
-            sSerializer.Converters.Add(new MailConverter());
+            JsonSerializer serializer = new JsonSerializer();
+            serializer.Converters.Add(new DTConverter());
+            serializer.Converters.Add(new PrinterConverter());
+            serializer.Converters.Add(new MailConverter());
 
-            return sSerializer;
+            return sSerializer = serializer;
         }
 
         /// <summary>

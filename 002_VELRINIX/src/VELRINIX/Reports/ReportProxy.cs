@@ -157,8 +157,15 @@ namespace VELRINIX.Reports
                 Query query = new Query(mConnMgr, select, "reportheader");
                 query.AddInputParameter("@FK_Users", mConnMgr.UserKey);
                 query.AddInputParameter("@FK_Divisions", mReportDiv ?? mConnMgr.GetDivision()?.Index);
-                DataTable dt = query.Run();
-                query.Close();
+                DataTable dt;
+                try
+                {
+                    dt = query.Run();
+                }
+                finally
+                {
+                    query.Close();
+                }
                 if (dt.Rows.Count == 0)
                     return info;
                 DataRow dr = dt.Rows[0];
@@ -181,7 +188,7 @@ namespace VELRINIX.Reports
                 }
                 info.Address = dr["Address"] as string;
                 info.CompanyName = dr["CompanyName"] as string;
-                info.Logo = (byte[])dr["Logo"];
+                info.Logo = dr["Logo"] as byte[];
                 info.Width = (float)dr["LogoWidth"];
                 info.Height = (float)dr["LogoHeight"];
             } catch {
@@ -199,13 +206,13 @@ namespace VELRINIX.Reports
                     return;
 
                 DataTable dt = new DataTable("header");
-                dt.Columns.Add("CompanyName", info.CompanyName.GetType());
-                dt.Columns.Add("Logo", info.Logo.GetType());
-                dt.Columns.Add("Address", info.Address.GetType());
+                dt.Columns.Add("CompanyName", typeof(string));
+                dt.Columns.Add("Logo", typeof(byte[]));
+                dt.Columns.Add("Address", typeof(string));
                 DataRow dr = dt.NewRow();
-                dr["Logo"] = info.Logo;
-                dr["Address"] = info.Address;
-                dr["CompanyName"] = info.CompanyName;
+                dr["Logo"] = (object)info.Logo ?? DBNull.Value;
+                dr["Address"] = (object)info.Address ?? DBNull.Value;
+                dr["CompanyName"] = (object)info.CompanyName ?? DBNull.Value;
                 dt.Rows.Add(dr);
                 ReportProxy subRpt = OpenSubreport("ReportHeader.rpt", dt);
                 if (subRpt == null)
@@ -287,10 +294,11 @@ namespace VELRINIX.Reports
                         break;
                     case EDest.stream:
                         Logger.gLogger.Debug(string.Format("ProcessReport: Sending report to stream as {0}", ExportFormat));
-                        Stream stream = ExportToStream(ExportFormat);
-                        StreamCommand sc = new StreamCommand(stream);
-                        sc.Send(inWriter);
-                        stream.Close();
+                        using (Stream stream = ExportToStream(ExportFormat))
+                        {
+                            StreamCommand sc = new StreamCommand(stream);
+                            sc.Send(inWriter);
+                        }
                         break;
                     default:
                         break;
@@ -420,7 +428,7 @@ namespace VELRINIX.Reports
         {
             Reporter = null;
             mReportDoc.Close();
-            mReportDoc.Dispose();
+            Dispose();
         }
 
         
@@ -431,10 +439,10 @@ namespace VELRINIX.Reports
                 ReportTitle = inWidowTitle;
             Logger.gLogger.Debug("Display Report: " + mReportName);
             CreateReport();
-            if (mReportClass == null)
+            if (mReportDoc == null)
                 return;
             Logger.gLogger.Debug("Display Report: report created");
-            Reporter = new Reporter(mReportClass, inWidowTitle ?? ReportTitle);
+            Reporter = new Reporter(mReportDoc, inWidowTitle ?? ReportTitle);
 
             if (Extensions.OSSupport.IsWindows())
                 ReportProxy.SetForegroundWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
