@@ -373,8 +373,15 @@ namespace VELRINIX
 			var qry = taskQry.Result;
 			inKey.AddWhereParms(qry);
 
-			DataTable tbl = await qry.RunAsync();
-			qry.Close();
+			DataTable tbl;
+			try
+			{
+				tbl = await qry.RunAsync();
+			}
+			finally
+			{
+				qry.Close();
+			}
 
 			if (tbl.Rows.Count == 0)
 			{
@@ -391,8 +398,13 @@ namespace VELRINIX
 			string sql = "SELECT " + inField + " FROM " + inTable + " WHERE " + inKeyField + "=@Key";
 			Query qry = new Query(inConnMgr, sql, inTable, false);
 			qry.AddInputParameter("@Key", inKey);
-			DataTable tbl = qry.Run();
-			qry.Close();
+			DataTable tbl;
+			try {
+				tbl = qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
 			if (tbl.Rows.Count == 0) {
 				return (null);
 			}
@@ -552,8 +564,12 @@ namespace VELRINIX
 			// presumably lets the server refresh the column.
 			string sql = string.Format("UPDATE {0} SET PK_Modified=NULL WHERE PK_Index={1}", inTable, inKey.Index);
 			NonQuery qry = new NonQuery(inConnMgr, sql);
-			qry.Exec();
-			qry.Close();
+			try {
+				qry.Exec();
+			}
+			finally {
+				qry.Close();
+			}
 		}
 
 		protected System.Data.DataSet    mDataSet;
