@@ -294,7 +294,7 @@ namespace VELRINIX
 		{
 			// Ensure languages has been loaded; while the database cannot be reached, English and
 			// Spanish are looked at, and the next call tries the database again.
-			List<CLang> languages = sLanguages ?? GetLanguages(inConnMgr) ?? new List<CLang> { English, Spanish };
+			List<CLang> languages = GetLanguages(inConnMgr) ?? new List<CLang> { English, Spanish };
 			// First try to find names whose code matchs inCode
 			foreach (CLang language in languages)
 				if (language.Code == inCode)
