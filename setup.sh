@@ -22,7 +22,7 @@ for i in $(seq 30); do mariadb -e "SELECT 1" >/dev/null 2>&1 && break; sleep 1; 
 mariadb -e "DROP DATABASE IF EXISTS hq; CREATE DATABASE hq;
   CREATE USER IF NOT EXISTS 'hq'@'localhost' IDENTIFIED BY 'hq'; GRANT ALL ON hq.* TO 'hq'@'localhost';
   CREATE USER IF NOT EXISTS 'hq'@'127.0.0.1' IDENTIFIED BY 'hq'; GRANT ALL ON hq.* TO 'hq'@'127.0.0.1';"
-mariadb hq < 002_VELRINIX/src/VELRINIX/hq.sql
+mariadb hq < VELRINIX/src/VELRINIX/hq.sql
 
 # CUPS with the virtual printer PDF as the default; its files land in ~/PDF.
 service cups start >/dev/null
