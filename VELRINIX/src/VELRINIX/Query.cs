@@ -1,314 +1,581 @@
+using Devart.Data.MySql;
 using System;
+using System.Collections;
+using System.Data;
 using System.Data.Common;
 using System.Threading.Tasks;
 
 namespace VELRINIX
 {
-  /// <summary>
-  /// Summary description for Query.
-  /// </summary>
-  public abstract class QueryBase
-  {
-    protected Connection mConn;
+	public class Query : QueryBase
+	{
+		//============================================ Constructors ============================================
 
-    protected DbCommand mCmd;
+		public Query(Connection inConn) : base(inConn)
+		{
+			AddTable("unknown");
+		}
 
-    protected string mError;
+		public Query(Connection inConn, string inSQL, string inTable) : base(inConn, inSQL)
+		{
+			AddTable(inTable);
+		}
 
-    public QueryBase(Connection inConn) { mConn = inConn; }
+		public Query(Connection inConn, string inSQL, string[] inTables) : base(inConn, inSQL)
+		{
+			AddTables(inTables);
+		}
 
-    /// <summary>
-    /// CreateCommand sets mConn, so this overload needs no separate assignment.
-    /// </summary>
-    public QueryBase(Connection inConn, string inSQL) { CreateCommand(inConn, inSQL); }
+		public Query(ConnMgr inConnMgr, bool inRequiresWriteAccess = false) : base(inConnMgr, inRequiresWriteAccess)
+		{
+			AddTable("unknown");
+		}
 
-    public QueryBase(ConnMgr inMgr, bool inRequiresWriteAccess)
-    {
-      mConn = inMgr.Connect(inRequiresWriteAccess);
-    }
+		public Query(ConnMgr inMgr, string inSQL, string inTable, bool inRequiresWriteAccess = false) : base(inMgr, inSQL, inRequiresWriteAccess)
+		{
+			AddTable(inTable);
+		}
 
-    public QueryBase(ConnMgr inMgr, string inSQL, bool inRequiresWriteAccess)
-    {
-      Connection c = inMgr.Connect(inRequiresWriteAccess);
-      // Errors from the connection manager and the SQL are put in the message to trace a failed
-      // connect.
-      if (null == c)
-        throw new Exception("Invalid connection in QueryBase().\r\n\r\nQueryBase Error=" + (mError ?? "none") + "\r\nConnMgr Error=" + (inMgr.Error ?? "none") + "\r\n\r\n" + inSQL);
-      CreateCommand(c, inSQL);
-    }
+		public Query(ConnMgr inMgr, string inSQL, string[] inTables) : base(inMgr, inSQL, false)
+		{
+			AddTables(inTables);
+		}
 
-    protected virtual string VerifySQL(string inSQL) { return inSQL; }
+		//============================================ Internal ============================================
 
-    public void Close()
-    {
-      if (mConn != null)
-        mConn.Close();
+		protected override string VerifySQL(string inSQL)
+		{
+			return inSQL;
+		}
 
-      mCmd?.Dispose();
-      mCmd = null;
-    }
+		public void AddTable(string inTable)
+		{
+			mTables.Add(inTable);
+		}
 
-    public void Close(bool inCloseConn)
-    {
-      if (inCloseConn && mConn != null)
-        mConn.Close();
+		public void AddTables(string[] inTables)
+		{
+			foreach (string t in inTables) {
+				mTables.Add(t);
+			}
+		}
 
-      mCmd?.Dispose();
-      mCmd = null;
-    }
+		//======================================= DataSet Accessors ========================================
 
-    public void Reset(string inSQL)
-    {
-      CreateCommand(mConn, inSQL);
-    }
+		public DataSet DataSet {
+			get { return (mDataSet); }
+		}
 
-    public void Reset(string inSQL, ConnMgr inConnMgr)
-    {
-      // A dead connection is dropped and a new one made; write access is asked for only when this
-      // is a NonQuery.
-      if (!mConn.Ping())
-      {
-        mConn.Kill();
-        mConn = inConnMgr.Connect(this is NonQuery);
-      }
-      CreateCommand(mConn, inSQL);
-    }
+		public DataTable DataTable(string inTable)
+		{
+			return (mDataSet.Tables[inTable]);
+		}
 
-    protected void Reset()
-    {
-      mConn.Reset();
-    }
+		public int ExecScalar()
+		{
+			// MySQL returns COUNT and other integer aggregates as a 64-bit value, so the result is
+			// unboxed as long before narrowing; a count above int.MaxValue wraps instead of
+			// throwing.
+			return ((int)(long)(mCmd.ExecuteScalar()));
+		}
 
-    public void SetTimeout(int inTimeout)
-    {
-      if (null != mCmd)
-        mCmd.CommandTimeout = inTimeout;
-    }
+		public bool ReportAllErrors
+		{
+			get
+			{
+				return mReportAllErrors;
+			}
+			set
+			{
+				mReportAllErrors = value;
+			}
+		}
 
-    protected void CreateCommand(Connection inConn, string inSQL)
-    {
-      if (inConn == null)
-      {
-        if (mError == null)
-          throw new Exception("Invalid connection in CreateCommand.\r\n\r\n" + inSQL);
-        
-        throw new Exception("Invalid connection in CreateCommand.\r\n\r\nQueryBase Error=" + mError + "\r\n\r\n" + inSQL);
-      }
+		/// <summary>
+		///	Execute a query on the database
+		/// </summary>
+		public DataTable Run()
+		{
+			// Without a live connection an empty table named after the first table is returned
+			// instead of throwing, so callers can still bind it; this needs at least one table
+			// name, which every constructor adds.
+			if (mConn == null || !mConn.Connected) {
+				//In some cases we return DataTable objects to the UI and create controls from them.  
+				//When the UI drops the object, it does not close or dispose the object, so we need do cleanup here.
+				return (new DataTable(mTables[0] as string));
+			}
 
-      mConn = inConn;
-      mCmd?.Dispose();
-      mCmd = null;
-      // VerifySQL runs after mConn is set, so subclasses can rely on the connection when rewriting
-      // the SQL.
-      mCmd = mConn.CreateCommand(VerifySQL(inSQL));
-    }
+			string firstError = null;
+			int retry;
+			// Up to four attempts are made. Only a MySqlException resets the connection between
+			// attempts; any other error simply retries on the same state.
+			for (retry = 0; retry < 4; retry++) { 
+				try {
+					DbDataAdapter adapter = mConn.GetDataAdapter(mCmd);
+					// A fresh DataSet per attempt keeps rows from a failed partial fill out of the
+					// result.
+					mDataSet = new DataSet();
+					//This is dynamic to accommodate multiple result sets being returned by the server
+					//Data comes back in the order that the statements execute.
+					for (int i = 0; i < mTables.Count; i++) {
+						// One Fill runs the SQL once and names its result sets Table, Table1, ...;
+						// mTables must list the names in the same order as the statements.
+						adapter.TableMappings.Add(i == 0 ? "Table" : "Table" + i, (string)mTables[i]);
+					}
+					adapter.Fill(mDataSet);
+					// Only the first table is returned; further result sets stay reachable through
+					// DataSet or DataTable(name).
+					return (mDataSet.Tables[0]);
+				}
+				catch(Exception e) {
+					// With ReportAllErrors set, the first error propagates unchanged and no retry
+					// happens.
+					if (ReportAllErrors) {
+						throw;
+					}
+					// Only the first message is kept, since later attempts often fail just because
+					// of the reset.
+					if (firstError == null) {
+						firstError = e.Message;
+					}
+					if (e is MySqlException) {
+						Reset();
+					}
+				}
+			}
 
-    public Connection GetConnection() { return mConn; }
+			// firstError is set on every caught exception, so this branch is reached only if the
+			// loop ran no attempts.
+			if (firstError == null) {
+				throw (new Exception("Query::Run - Too many errors trying to reconnect to database."));
+			}
+			else {
+				throw (new Exception("Query::Run - " + firstError));
+			}
+		}
 
-    /// <summary>
-    /// Booleans are sent as 1 or 0.
-    /// </summary>
-    public void AddInputParameter(string inName, bool inValue) { AddInputParameter(inName, inValue ? 1 : 0); }
-    public void AddInputParameter(string inName, PrimaryKey inKey)
-    {
-      if (inKey == null)
-        AddInputParameter(inName, (object)null);
-      else
-        AddInputParameter(inName, inKey.Index);
-    }
-    public void AddInputParameter(string inName, object inValue)
-    {
-      if (inValue != null)
-      {
-        Type t = inValue.GetType();
-        // Enums are sent as their int or long value; other underlying types pass through
-        // unchanged.
-        if (t.IsEnum)
-        {
-          Type underlyingType = t.GetEnumUnderlyingType();
-          if (underlyingType == typeof(int))
-            inValue = (int)inValue;
-          else if (underlyingType == typeof(long))
-            inValue = (long)inValue;
-        }
-      }
-      mConn.AddInputParameter(inName, inValue, mCmd);
-    }
-  }
+		public Task<DataTable> RunAsync()
+		{
+			System.Diagnostics.Trace.WriteLine("Starting Async Query: " + mCmd.CommandText);
+			// Run executes on a thread pool thread. The query object is shared with the caller, so
+			// it must not be touched or closed until the task completes.
+			Task<DataTable> task = new Task<DataTable>(() =>
+															{
+																return (Run());
+															});
+																     
+			task.Start();
+			return (task);
+		}
 
-  public class NonQuery : QueryBase
-  {
-    private PrimaryKey mUserKey; //We need to update the user's mod field giving a primary key.
-    private bool mHasUser;
-    protected bool mNoExecute;
-    public NonQuery(Connection inConn, bool inSetMod = true) : base(inConn) { mUserKey = null; mSetMod = inSetMod; }
-    public NonQuery(ConnMgr inMgr) : base(inMgr, true) { mUserKey = inMgr.UserKey; }
-    public NonQuery(ConnMgr inMgr, bool inSetMod) : base(inMgr, true) { mUserKey = inMgr.UserKey; mSetMod = inSetMod; }
-    public NonQuery(ConnMgr inMgr, string inSQL) : base(inMgr, true) { mUserKey = inMgr.UserKey; CreateCommand(mConn, inSQL); }
-    public NonQuery(ConnMgr inMgr, string inSQL, bool inSetMod) : base(inMgr, true) { mUserKey = inMgr.UserKey; mSetMod = inSetMod; CreateCommand(mConn, inSQL); }
+		public DataTable GetSchema()
+		{
+			DbDataAdapter adapter = mConn.GetDataAdapter(mCmd);
+			mDataSet = new DataSet();
+			adapter.FillSchema(mDataSet, SchemaType.Source);
+			return (mDataSet.Tables[0]);
+		}
 
-    private bool mSetUser = true;
-    private bool mSetMod = true;
+		public static string ExtractString(DataRow inRow, string inField)
+		{
+			try {
+				// A DBNull value fails the cast and lands in the catch, so NULL and wrong-typed
+				// columns both come back as an empty string.
+				string ret = (string)(inRow[inField]);
+				if (ret == null) {
+					ret = "";
+				}
+				return (ret);
+			}
+			catch {
+				return ("");
+			}
+		}
 
-    public bool SetUser { get { return mSetUser; } set { mSetUser = value; } }
+		public static char ExtractChar(DataRow inRow, string inField)
+		{
+			try {
+				string ret = (string)(inRow[inField]);
+				if (ret == null || ret.Length == 0) {
+					// NUL is the "no value" marker for NULL, empty or non-string columns.
+					return ((char)0);
+				}
+				return (ret[0]);
+			}
+			catch {
+				return ((char)0);
+			}
+		}
 
-    public PrimaryKey UserKey { get { return mUserKey; } set { mUserKey = value; } }
+		public static Int64 ExtractInt64(DataRow inRow, string inField)
+		{
+			try {
+				if (inRow.IsNull(inField)) {
+					return (0L);
+				}
+				// The cast needs the boxed value to be exactly Int64; an Int32 column throws and
+				// returns 0, the same as NULL.
+				return ((Int64)(inRow[inField]));
+			}
+			catch {
+				return (0L);
+			}
+		}
 
-    public bool NoExecute { get { return mNoExecute; } set { mNoExecute = value; } }
+		public static UInt64 ExtractUInt64(DataRow inRow, string inField)
+		{
+			try {
+				if (inRow.IsNull(inField)) {
+					return (0UL);
+				}
+				return ((UInt64)(inRow[inField]));
+			}
+			catch {
+				return (0UL);
+			}
+		}
 
-    /// <summary>
-    /// The field is left alone if its name appears anywhere in the SQL, even inside another name;
-    /// SQL without " SET " is also left unchanged.
-    /// </summary>
-    protected string AddSet(string inSQL, string inFieldName, string inFieldValue, ref bool outAdded)
-    {
-      outAdded = false;
-      if (inSQL.IndexOf(inFieldName) != -1)
-        return inSQL;
+		public static DateTime ExtractDateTime(DataRow inRow, string inField, DateTime inDefDate, out bool outValid)
+		{
+			try {
+				// A non-DateTime value, such as a zero date the provider could not convert,
+				// reports outValid false and returns the caller's default.
+				if (!inRow.IsNull(inField) && inRow[inField] is DateTime)
+				{
+					DateTime dt = (DateTime) (inRow[inField]);
+					outValid = true;
+					return (dt);
+				}
+			}
+			catch {
+			}
+			outValid = false;
+			return (inDefDate);
+		}
 
-      string setStr = " SET ";
-      int setPos = inSQL.IndexOf(setStr);
-      if (setPos < 0)
-        return inSQL;
-      else
-      {
-        setPos += setStr.Length;
-        // The new assignment goes first after SET, for example "UPDATE t SET a=1" becomes "UPDATE
-        // t SET " + inFieldValue + ",a=1".
-        string newSQL = inSQL.Substring(0, setPos) + inFieldValue + "," + inSQL.Substring(setPos);
-        outAdded = true;
-        return newSQL;
-      }
-    }
+		public static bool ExtractBool(DataRow inRow, string inField, bool inValueForNull = false)
+		{
+			if (inRow.IsNull(inField)) {
+				return (inValueForNull);
+			}
+			int value = 0;
+			object obj = inRow[inField];
+			// Covers the types a MySQL boolean or bit column may arrive as. Any other type counts
+			// as false.
+			if (obj is bool) {
+				value = (bool)obj ? 1 : 0;
+			}
+			else if (obj is SByte || obj is UInt16 || obj is UInt32 || obj is UInt64) {
+				value = Convert.ToDecimal(obj) != 0 ? 1 : 0;
+			}
+			else if (obj is Byte) {
+				value = (Byte)obj;
+			}
+			else if (obj is Int32) {
+				value = (Int32)obj;
+			}
+			else if (obj is Int64) {
+				value = (Int64)obj != 0 ? 1 : 0;
+			}
+			else if (obj is Int16) {
+				value = (Int16)obj;
+			}
+			return (value != 0);
+		}
 
-    protected override string VerifySQL(string inSQL)
-    {
-      // Constructors that pass through QueryBase(ConnMgr, bool) reach here after mConn is set;
-      // otherwise nothing is added.
-      if (mConn == null)
-        return inSQL;
+		public static T ExtractForEnum<T>(DataRow inRow, string inField) where T: Enum
+		{
+			object obj = inRow[inField];
+			// Integer columns may arrive as Int64 or Int32; any other type makes the unbox throw.
+			if (obj is Int64) {
+				return ((T)Enum.ToObject(typeof(T), (long)obj));
+			}
+			return ((T)Enum.ToObject(typeof(T), (int)obj));
+		}
 
-      mHasUser = false;
-      string newSQL = inSQL;
-      // Only statements starting exactly with uppercase UPDATE, INSERT or REPLACE get the
-      // modification and user fields.
-      bool isUpdate = inSQL.StartsWith("UPDATE");
-      bool isInsert = inSQL.StartsWith("INSERT");
-      bool isReplace = inSQL.StartsWith("REPLACE");
-      if (isUpdate || isInsert || isReplace)
-      {
-        bool a = false;
-        if (mSetMod)
-          newSQL = AddSet(newSQL, PrimaryKey.ModField, PrimaryKey.SetMod, ref a);
-        if (mUserKey != null && mSetUser)
-          newSQL = AddSet(newSQL, PrimaryKey.UserField, PrimaryKey.SetUser, ref mHasUser);
-      }
-      return newSQL;
-    }
+		public static Int64 ExtractForEnum(DataRow inRow, string inField)
+		{
+			object obj = inRow[inField];
+			if (obj is Int64) {
+				return ((long)obj);
+			}
+			return ((int)obj);
+		}
 
-    /// <summary>
-    /// Runs before every execution; the user parameter is bound only when VerifySQL added the user
-    /// field.
-    /// </summary>
-    protected void UpdateParms()
-    {
-      if (mHasUser)
-      {
-        if (mUserKey != null)
-          mUserKey.AddUserParms(this);
-        else
-          AddInputParameter("@PK_User", (PrimaryKey)null);
-      }
-    }
+		public static void AddParm_Int(QueryBase inQuery, string inField, string inText)
+		{
+			try { 
+				// Unparsable text is stored as a typed NULL parameter instead of failing the
+				// query.
+				inQuery.AddInputParameter(inField, int.Parse(inText)); 
+			} 
+			catch { 
+				inQuery.AddInputParameter(inField, (PrimaryKey)null); 
+			}
+		}
 
-    public int Exec()
-    {
-      UpdateParms();
-      // With NoExecute set the parameters are still bound, but nothing runs and 0 is returned.
-      if (mNoExecute)
-        return 0;
-      return mCmd.ExecuteNonQuery();
-    }
+		public static void AddParm_Float(QueryBase inQuery, string inField, string inText)
+		{
+			try { 
+				inQuery.AddInputParameter(inField, float.Parse(inText)); 
+			} 
+			catch { 
+				inQuery.AddInputParameter(inField, (PrimaryKey)null); 
+			}
+		}
 
-    public int ExecScalar()
-    {
-      UpdateParms();
-      if (mNoExecute)
-        return 0;
-      // ExecuteScalar must return a long here; any other type or a null result throws, and values
-      // past int range are truncated.
-      return (int)((long)mCmd.ExecuteScalar());
-    }
+		public static DataRow QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField)
+		{
+			if (inKey == null) {
+				return (null);
+			}
+			// inField and inTable are concatenated into the SQL text, so they must be
+			// code-supplied identifiers, never user input.
+			string sql = "SELECT " + inField + " FROM " + inTable + " WHERE " + PrimaryKey.WhereClause;
+			Query qry = new Query(inConnMgr, sql, inTable, false);
+			inKey.AddWhereParms(qry);
+			DataTable tbl;
+			try {
+				tbl = qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
+			if (tbl.Rows.Count == 0) {
+				return (null);
+			}
+			return (tbl.Rows[0]);
+		}
 
-    public int Run() //Returns number of rows affected.
-    {
-      if (null == mConn)
-        throw new Exception("Null connection for NonQuery::Run()");
-      if (!mConn.Connected)
-      {
-        if (!mConn.Open())
-          throw new Exception("Could not open connection");
-      }
 
-      UpdateParms();
-      if (mNoExecute)
-        return 0;
-      return mCmd.ExecuteNonQuery();
-    }
 
-    public async Task<int> RunAsync() //Returns number of rows affected.
-    {
-      if (null == mConn)
-        throw new Exception("Null connection for NonQuery::Run()");
-      if (!mConn.Connected)
-      {
-        if (!(await mConn.OpenAsync()))
-          throw new Exception("Could not open connection");
-      }
+		private static Query CreateQueryForAsync(ConnMgr inConnMgr, string sql, string inTable)
+		{
+			var qry =new Query(inConnMgr, sql, inTable, false);
+			return qry;
+		}
 
-      UpdateParms();
-      if (mNoExecute)
-        return 0;
-      return await mCmd.ExecuteNonQueryAsync();
-    }
 
-    public PrimaryKey Run(string inTable) //Returns primary key of inserted row.
-    {
-      Run();
-      // Key 0 stands for "nothing inserted" when execution is skipped.
-      if (mNoExecute)
-        return new PrimaryKey(0, PrimaryKey.EOwner.eUnknown);
-      // The new key is read from the same command right after the insert.
-      return new PrimaryKey(mConn.LastID(mCmd), PrimaryKey.EOwner.eUnknown);
-    }
+		public static async Task<DataRow> QuickQueryAsync(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField)
+		{
+			if (inKey == null)
+			{
+				return (null);
+			}
 
-    public async Task<PrimaryKey> RunAsync(string inTable) //Returns primary key of inserted row.
-    {
-      await RunAsync();
-      if (mNoExecute)
-        return new PrimaryKey(0, PrimaryKey.EOwner.eUnknown);
-      return new PrimaryKey(mConn.LastID(mCmd), PrimaryKey.EOwner.eUnknown);
-    }
+			string sql = $"SELECT {inField} FROM {inTable} WHERE {PrimaryKey.WhereClause}";
 
-    public PrimaryKey Run(PrimaryKey inCurKey) //Returns primary key of inserted row if inCurKey is null.
-    {
-      Run();
-      // An existing key means an update, so it is returned unchanged and no insert ID is read.
-      if (inCurKey != null)
-        return inCurKey;
-      if (mNoExecute)
-        return new PrimaryKey(0, PrimaryKey.EOwner.eUnknown);
-      return new PrimaryKey(mConn.LastID(mCmd), PrimaryKey.EOwner.eUnknown);
-    }
+			// Only the construction runs on another thread, and Wait blocks the caller until it
+			// finishes.
+			Task<Query> taskQry = new Task<Query>(() => CreateQueryForAsync(inConnMgr, sql, inTable) );
+			taskQry.Start();
+			taskQry.Wait();
+			var qry = taskQry.Result;
+			inKey.AddWhereParms(qry);
 
-    public async Task<PrimaryKey> RunAsync(PrimaryKey inCurKey) //Returns primary key of inserted row if inCurKey is null.
-    {
-      await RunAsync();
-      if (inCurKey != null)
-        return inCurKey;
-      if (mNoExecute)
-        return new PrimaryKey(0, PrimaryKey.EOwner.eUnknown);
-      return new PrimaryKey(mConn.LastID(mCmd), PrimaryKey.EOwner.eUnknown);
-    }
-  }
+			DataTable tbl;
+			try
+			{
+				tbl = await qry.RunAsync();
+			}
+			finally
+			{
+				qry.Close();
+			}
+
+			if (tbl.Rows.Count == 0)
+			{
+				return (null);
+			}
+			return (tbl.Rows[0]);
+		}
+
+		public static DataRow QuickQuery(ConnMgr inConnMgr, string inKeyField, PrimaryKey inKey, string inTable, string inField)
+		{
+			if (inKey == null) {
+				return (null);
+			}
+			string sql = "SELECT " + inField + " FROM " + inTable + " WHERE " + inKeyField + "=@Key";
+			Query qry = new Query(inConnMgr, sql, inTable, false);
+			qry.AddInputParameter("@Key", inKey);
+			DataTable tbl;
+			try {
+				tbl = qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
+			if (tbl.Rows.Count == 0) {
+				return (null);
+			}
+			return (tbl.Rows[0]);
+		}
+
+		public static async Task<DataRow> QuickQueryAsync(ConnMgr inConnMgr, string inKeyField, PrimaryKey inKey, string inTable, string inField)
+		{
+			if (inKey == null) {
+				return (null);
+			}
+			string sql = $"SELECT {inField} FROM {inTable} WHERE {inKeyField}=@Key";
+			Query qry = new Query(inConnMgr, sql, inTable, false);
+			qry.AddInputParameter("@Key", inKey);
+			DataTable tbl;
+			try {
+				tbl = await qry.RunAsync();
+			}
+			finally {
+				qry.Close();
+			}
+			if (tbl.Rows.Count == 0) {
+				return (null);
+			}
+			return (tbl.Rows[0]);
+		}
+
+		public static PrimaryKey QuickQuery(ConnMgr inConnMgr, string inKeyField, PrimaryKey inKey, string inTable, string inField, PrimaryKey inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKeyField, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			// The first column of the row becomes the key; a NULL value is passed through to
+			// PrimaryKey unchecked.
+			return (new PrimaryKey(row[0], PrimaryKey.EOwner.eUnknown));
+		}
+
+		public static async Task<PrimaryKey> QuickQueryAsync(ConnMgr inConnMgr, string inKeyField, PrimaryKey inKey, string inTable, string inField, PrimaryKey inDefault)
+		{
+			DataRow row = await QuickQueryAsync(inConnMgr, inKeyField, inKey, inTable, inField);
+			if (row == null)
+			{
+				return (inDefault);
+			}
+			return (new PrimaryKey(row[0], PrimaryKey.EOwner.eUnknown));
+		}
+
+		public static PrimaryKey QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, PrimaryKey inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null || row.IsNull(inField)) {
+				return (inDefault);
+			}
+			return (new PrimaryKey(row, inField, PrimaryKey.EOwner.eUnknown));
+		}
+
+		public static async Task<PrimaryKey> QuickQueryAsync(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, PrimaryKey inDefault)
+		{
+			DataRow row = await QuickQueryAsync(inConnMgr, inKey, inTable, inField);
+			if (row == null || row.IsNull(inField))
+			{
+				return (inDefault);
+			}
+			return (new PrimaryKey(row, inField, PrimaryKey.EOwner.eUnknown));
+		}
+
+		public static string QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, string inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			// A NULL column returns null here, not inDefault; only a missing row gives the
+			// default.
+			return (row[inField] as string);
+		}
+
+		public static string QuickQuery(ConnMgr inConnMgr, string inKeyField, PrimaryKey inKey, string inTable, string inField, string inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKeyField, inKey, inTable, inField);
+			if (row == null)
+			{
+				return (inDefault);
+			}
+			return (row[inField] as string);
+		}
+
+		public static byte QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, byte inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			// These direct casts throw on a NULL column or on a boxed type other than the exact
+			// one.
+			return ((byte)row[inField]);
+		}
+
+		public static int QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, int inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			return ((int)row[inField]);
+		}
+
+		public static Int64 QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, Int64 inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			return (ExtractInt64(row, inField));
+		}
+
+		public static bool QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, bool inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			return (ExtractBool(row, inField));
+		}
+
+		public static DateTime QuickQuery(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, DateTime inDefault)
+		{
+			DataRow row = QuickQuery(inConnMgr, inKey, inTable, inField);
+			if (row == null) {
+				return (inDefault);
+			}
+			bool valid;
+			return (ExtractDateTime(row, inField, inDefault, out valid));
+		}
+
+		/// <summary>
+		///	Execute a quick update on the database.  The record update must be based on the primary key
+		/// </summary>
+		public static void QuickUpdate(ConnMgr inConnMgr, PrimaryKey inKey, string inTable, string inField, object inValue)
+		{
+			string sql = "UPDATE " + inTable + " SET " + inField + "=@Field WHERE " + PrimaryKey.WhereClause;
+			NonQuery qry = new NonQuery(inConnMgr, sql);
+			inKey.AddWhereParms(qry);
+			qry.AddInputParameter("@Field", inValue);
+			try {
+				qry.Run();
+			}
+			finally {
+				qry.Close();
+			}
+		}
+
+		public static void Touch(ConnMgr inConnMgr, PrimaryKey inKey, string inTable)
+		{
+			// The key index is formatted straight into the SQL. Setting PK_Modified to NULL
+			// presumably lets the server refresh the column.
+			string sql = string.Format("UPDATE {0} SET PK_Modified=NULL WHERE PK_Index={1}", inTable, inKey.Index);
+			NonQuery qry = new NonQuery(inConnMgr, sql);
+			try {
+				qry.Exec();
+			}
+			finally {
+				qry.Close();
+			}
+		}
+
+		protected System.Data.DataSet    mDataSet;
+		protected ArrayList    mTables = new ArrayList();
+		protected bool         mReportAllErrors;
+	
+	};
+
 }
