@@ -170,7 +170,6 @@ namespace VELRINIX
                     if (key == null)
                         return null;
 
-                    key.GetValue("PrinterName");
                     string  serializedPrinter = key.GetValue("PageSettings") as string;
                     key.Close();
 
@@ -208,8 +207,7 @@ namespace VELRINIX
             try
             {
                 Newtonsoft.Json.JsonSerializer serializer = JsonConverters.CreateSerializer();
-                Printer printer = (Printer)Newtonsoft.Json.Linq.JObject.Parse(s).ToObject<Printer>(serializer);
-                return printer;
+                return Newtonsoft.Json.Linq.JObject.Parse(s).ToObject<Printer>(serializer);
             }
             catch
             {

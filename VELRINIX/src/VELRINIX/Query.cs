@@ -351,8 +351,7 @@ namespace VELRINIX
 
 		private static Query CreateQueryForAsync(ConnMgr inConnMgr, string sql, string inTable)
 		{
-			var qry =new Query(inConnMgr, sql, inTable, false);
-			return qry;
+			return new Query(inConnMgr, sql, inTable, false);
 		}
 
 
