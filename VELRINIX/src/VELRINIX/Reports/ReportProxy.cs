@@ -580,14 +580,10 @@ namespace VELRINIX.Reports
                     if (robj.Text != null)
                         if (obj is TextObject to)
                             to.Text = robj.Text;
-                    if (obj != null)
-                    {
-                        CrystalDecisions.CrystalReports.Engine.ReportObject rpobj = obj;
-                        if (robj.Width != null)
-                            rpobj.Width = robj.Width.Value;
-                        if (robj.Height != null)
-                            rpobj.Height = robj.Height.Value;
-                    }
+                    if (robj.Width != null)
+                        obj.Width = robj.Width.Value;
+                    if (robj.Height != null)
+                        obj.Height = robj.Height.Value;
                 }
             }
         }
