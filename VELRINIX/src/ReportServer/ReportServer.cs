@@ -63,7 +63,7 @@ namespace ReportServer
         List<ClientData> mClients;
         bool mStop;
 
-        private bool AllowNewconnection(TcpClient client)
+        private bool AllowNewConnection(TcpClient client)
         {
             lock (mClients)
             {
@@ -131,7 +131,7 @@ namespace ReportServer
                             var client = mServer.AcceptTcpClient();
                             client.ReceiveTimeout = 1 * 60 * 1000;
 
-                            if (!AllowNewconnection(client))
+                            if (!AllowNewConnection(client))
                             {
                                 client.Close();
                                 client = null;

@@ -178,7 +178,7 @@ namespace VELRINIX
             while (tryagain > 0)
             {
                 ClearError();
-                MySqlConnection mySqlConns = null;
+                MySqlConnection mySqlConn = null;
 
                 try
                 {
@@ -192,10 +192,10 @@ namespace VELRINIX
                     {
                         // A failed link from the previous pass is closed and killed before a fresh
                         // one is built.
-                        if (mySqlConns != null)
+                        if (mySqlConn != null)
                         {
-                            mySqlConns.Close();
-                            mySqlConns.Kill(mySqlConns);
+                            mySqlConn.Close();
+                            mySqlConn.Kill(mySqlConn);
                         }
 
                         if (trycnt >= 3)
@@ -203,37 +203,37 @@ namespace VELRINIX
                             MySqlConnection.ClearAllPools();
                         }
 
-                        mySqlConns = new MySqlConnection("License Key=YOUR_DEVART_LICENSE_KEY");
-                        mySqlConns.Unicode = true;
-                        mySqlConns.Error += new MySqlErrorEventHandler(conn_Error);
-                        mySqlConns.ConnectionLost += new Devart.Common.ConnectionLostEventHandler(conn_Lost);
-                        mySqlConns.InfoMessage += new MySqlInfoMessageEventHandler(conn_InfoMessage);
+                        mySqlConn = new MySqlConnection("License Key=YOUR_DEVART_LICENSE_KEY");
+                        mySqlConn.Unicode = true;
+                        mySqlConn.Error += new MySqlErrorEventHandler(conn_Error);
+                        mySqlConn.ConnectionLost += new Devart.Common.ConnectionLostEventHandler(conn_Lost);
+                        mySqlConn.InfoMessage += new MySqlInfoMessageEventHandler(conn_InfoMessage);
                         if (Connection.gUseSSL && curServer.SSL)
                         {
                             // Protocol and SslOptions are set together, only for SSL servers, and
                             // before Open.
-                            mySqlConns.Protocol = (MySqlProtocol)5;
-                            mySqlConns.SslOptions = new SslOptions();
+                            mySqlConn.Protocol = (MySqlProtocol)5;
+                            mySqlConn.SslOptions = new SslOptions();
                         }
-                        mySqlConns.Host = curServer.Address;
+                        mySqlConn.Host = curServer.Address;
                         if (curServer.Port.HasValue)
-                            mySqlConns.Port = curServer.Port.Value;
+                            mySqlConn.Port = curServer.Port.Value;
                         else
-                            mySqlConns.Port = 3306;
-                        mySqlConns.UserId = inUser;
-                        mySqlConns.Password = inPassword;
-                        mySqlConns.Database = inDatabase;
+                            mySqlConn.Port = 3306;
+                        mySqlConn.UserId = inUser;
+                        mySqlConn.Password = inPassword;
+                        mySqlConn.Database = inDatabase;
                         // Timeout is in seconds; with the inner retries, one bad host can block
                         // for well over a minute.
-                        mySqlConns.ConnectionTimeout = 15;
-                        mySqlConns.Open();
+                        mySqlConn.ConnectionTimeout = 15;
+                        mySqlConn.Open();
                         
                         // If the open returns without reaching Open, the next pass goes to
                         // whatever server NextServer picks.
-                        if (mySqlConns.State != ConnectionState.Open)
-                            curServer = NextServer(mySqlConns, curServer, inServer, inRequiresWriteAccess, inServerManager, ref tryagain);
+                        if (mySqlConn.State != ConnectionState.Open)
+                            curServer = NextServer(mySqlConn, curServer, inServer, inRequiresWriteAccess, inServerManager, ref tryagain);
 
-                        if (mySqlConns.State == ConnectionState.Open)
+                        if (mySqlConn.State == ConnectionState.Open)
                         {
                             break;
                         }
@@ -246,7 +246,7 @@ namespace VELRINIX
                     }                  
                     // Returns the last link even when the inner loop gave up, so callers must
                     // check its state, not only for null.
-                    return (mySqlConns); //success                  
+                    return (mySqlConn); //success                  
                 }
                 catch (MySqlException mex)
                 {
@@ -260,14 +260,14 @@ namespace VELRINIX
                     }
                     // Gives up and records the error when the budget is spent, no link was built,
                     // or reconnects are turned off.
-                    if ((tryagain <= 0) || (mySqlConns == null) || !AttemptReconnect)
+                    if ((tryagain <= 0) || (mySqlConn == null) || !AttemptReconnect)
                     {
                         Error = mex.Message;
                         Logger.gLogger.Error(mex, "OpenPrimaryConnection failed");
                     }
                     else
                     {
-                        curServer = NextServer(mySqlConns, curServer, inServer, inRequiresWriteAccess, inServerManager, ref tryagain);
+                        curServer = NextServer(mySqlConn, curServer, inServer, inRequiresWriteAccess, inServerManager, ref tryagain);
                         continue;  // move along to the next server
                     }
                 }
@@ -293,22 +293,22 @@ namespace VELRINIX
             // Starts the open in the background and returns at once, so the caller must wait for
             // the open to finish before using the link.
             ClearError();
-            MySqlConnection mySqlConns = null;
+            MySqlConnection mySqlConn = null;
 
             {
                 // Unlike the main path, no SSL, event handlers, Unicode or default port are set
                 // here.
-                mySqlConns = new MySqlConnection();
-                mySqlConns.Host = inServer.Address;
+                mySqlConn = new MySqlConnection();
+                mySqlConn.Host = inServer.Address;
                 if (inServer.Port.HasValue)
-                    mySqlConns.Port = inServer.Port.Value;
-                mySqlConns.UserId = inUser;
-                mySqlConns.Password = inPassword;
-                mySqlConns.Database = inDatabase;
-                mySqlConns.ConnectionTimeout = 60;
-                mySqlConns.BeginOpen(null, null);
+                    mySqlConn.Port = inServer.Port.Value;
+                mySqlConn.UserId = inUser;
+                mySqlConn.Password = inPassword;
+                mySqlConn.Database = inDatabase;
+                mySqlConn.ConnectionTimeout = 60;
+                mySqlConn.BeginOpen(null, null);
 
-                return (mySqlConns); //success
+                return (mySqlConn); //success
             }
         }
 

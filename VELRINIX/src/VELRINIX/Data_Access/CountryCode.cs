@@ -55,10 +55,10 @@ namespace VELRINIX.Data_Access
             // This query does not select FK_CountryCode, so Default stays false for rows loaded
             // this way.
             var SQLStr = "SELECT Country, Abbrev, CountryCode FROM phone_codes WHERE " + PrimaryKey.WhereClause;
-            var Query = new Query(inConnMgr, SQLStr, "phone_codes", false);
-            inKey.AddWhereParms(Query);
-            var dt = Query.Run();
-            Query.Close();
+            var query = new Query(inConnMgr, SQLStr, "phone_codes", false);
+            inKey.AddWhereParms(query);
+            var dt = query.Run();
+            query.Close();
 
             if (dt.Rows.Count == 1)
             {
@@ -144,10 +144,10 @@ namespace VELRINIX.Data_Access
             var countryCodes = new List<CountryCode>();
             var SQLStr = "SELECT phone_codes.PK_Index, Country, Abbrev, CountryCode, FK_CountryCode" +
                          " FROM phone_codes LEFT JOIN users ON users.PK_Index=@UserKey ORDER BY Country";
-            var Query = new Query(inConnMgr, SQLStr, "phone_codes", false);
-            Query.AddInputParameter("@UserKey", inConnMgr.UserKey);
-            var dt = Query.Run();
-            Query.Close();
+            var query = new Query(inConnMgr, SQLStr, "phone_codes", false);
+            query.AddInputParameter("@UserKey", inConnMgr.UserKey);
+            var dt = query.Run();
+            query.Close();
 
             var found = false;
             foreach (DataRow dr in dt.Rows)

@@ -433,16 +433,16 @@ namespace VELRINIX.Reports
 
         
         public Reporter Reporter { get; private set; } = null;
-        public void DisplayReport(string inWidowTitle)
+        public void DisplayReport(string inWindowTitle)
         {
             if (ReportTitle == null)
-                ReportTitle = inWidowTitle;
+                ReportTitle = inWindowTitle;
             Logger.gLogger.Debug("Display Report: " + mReportName);
             CreateReport();
             if (mReportDoc == null)
                 return;
             Logger.gLogger.Debug("Display Report: report created");
-            Reporter = new Reporter(mReportDoc, inWidowTitle ?? ReportTitle);
+            Reporter = new Reporter(mReportDoc, inWindowTitle ?? ReportTitle);
 
             if (Extensions.OSSupport.IsWindows())
                 ReportProxy.SetForegroundWindow(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle);
@@ -474,7 +474,7 @@ namespace VELRINIX.Reports
         }
         #endregion
 
-        #region Pripvate Stuff
+        #region Private Stuff
         protected void CreateReport()
         {
             if (mReportClass != null || mReportDoc != null)
