@@ -212,7 +212,7 @@ namespace VELRINIX
                         {
                             // Protocol and SslOptions are set together, only for SSL servers, and
                             // before Open.
-                            mySqlConn.Protocol = (MySqlProtocol)5;
+                            mySqlConn.Protocol = MySqlProtocol.Ssl;
                             mySqlConn.SslOptions = new SslOptions();
                         }
                         mySqlConn.Host = curServer.Address;
